@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SpriteManager {	
+	public Sprite RequestSprite(string name) {
+		return null;
+	}
+}
