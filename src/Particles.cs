@@ -1,5 +1,4 @@
 using System;
-using TextureDraw;
 using UnityEngine;
 using UnityEngine.UI;
 

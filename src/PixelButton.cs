@@ -1,5 +1,5 @@
 using UnityEngine;
-using TextureDraw;
+using Palette16 = TextureDraw.Palette16;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
@@ -13,7 +13,7 @@ public class PixelButton : MonoBehaviour
     public int polyonSides;
 
     PixelText pt;
-    TextureDraw.TextureDraw td = null;
+    TextureDraw td = null;
 
     public string Text { get {
             if (disableSkinning && text != null)
@@ -74,7 +74,7 @@ public class PixelButton : MonoBehaviour
 
 RectTransform rt=this.transform as RectTransform;
 
-        td=new TextureDraw.TextureDraw((int)(rt.rect.width/scale),(int)(rt.rect.height/scale), supportStencil: true, supportDepth: true);
+        td=new TextureDraw((int)(rt.rect.width/scale),(int)(rt.rect.height/scale), localBuffer: true, alphaClear: true);
         pt = new PixelText();
         pt.Init();
 

@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The game keeps static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class TestSettings
+{
+    [ModuleInitializer]
+    internal static void Init()
+    {
+        string prefs = Path.Combine(Path.GetTempPath(), "gridwars-tests-" + Environment.ProcessId + ".txt");
+        File.Delete(prefs);
+        Environment.SetEnvironmentVariable("PLAYERPREFS", prefs);
+        Environment.SetEnvironmentVariable("PRIVACY_URL", null);
+    }
+}
+
+public class TextureDrawTests
+{
+    static readonly Color Red = Color.red;
+
+    static bool Lit(TextureDraw td, int x, int y) { return td.Texture.GetPixel(x, y) != Color.black; }
+
+    static TextureDraw Canvas(Action<TextureDraw> draw)
+    {
+        var td = new TextureDraw(60, 60, true, false);
+        td.Begin();
+        td.Clear();
+        td.SetColor(Red);
+        draw(td);
+        td.End();
+        return td;
+    }
+
+    [Fact]
+    public void DrawsLinesCirclesPolygonsAndFills()
+    {
+        var td = Canvas(t => t.DrawLine(0, 0, 10, 0));
+        Assert.All(Enumerable.Range(0, 10), x => Assert.Equal(Red, td.Texture.GetPixel(x, 0)));
+        Assert.False(Lit(td, 5, 1));
+
+        td = Canvas(t => t.DrawCircle(30, 30, 10));
+        Assert.True(Lit(td, 40, 30) && Lit(td, 20, 30) && Lit(td, 30, 40) && Lit(td, 30, 20));
+        Assert.False(Lit(td, 30, 30));
+
+        var triangle = new[] { new Vector2(10, 10), new Vector2(50, 10), new Vector2(30, 50), new Vector2(10, 10) };
+        td = Canvas(t => t.DrawPolygon(triangle));
+        Assert.True(Lit(td, 30, 10) && Lit(td, 20, 30));
+        Assert.False(Lit(td, 30, 25));
+        td = Canvas(t => t.DrawPolygonFilled(triangle));
+        Assert.True(Lit(td, 30, 25) && Lit(td, 30, 15));
+        Assert.False(Lit(td, 5, 5));
+
+        td = Canvas(t => { t.DrawRect(10, 10, 20, 20); t.Fill(20, 20); });
+        Assert.True(Lit(td, 20, 20) && Lit(td, 12, 28));
+        Assert.False(Lit(td, 40, 40));
+    }
+
+    [Fact]
+    public void TransformStackMovesTheDrawingAndRestores()
+    {
+        var td = Canvas(t => {
+            t.Save();
+            t.Translate(20, 20);
+            t.Rotate(90);
+            t.Scale(2);
+            t.DrawPixel(5, 0);
+            t.Restore();
+            t.DrawPixel(1, 1);
+        });
+        Assert.True(Lit(td, 20, 30));
+        Assert.True(Lit(td, 1, 1));
+        Assert.False(Lit(td, 30, 20));
+    }
+
+    [Fact]
+    public void OpacityBlendsAndSubColourChecks()
+    {
+        var td = Canvas(t => {
+            t.SetOpacity(0.5f);
+            t.DrawPixel(1, 1);
+            t.SetOpacity(1);
+            t.SetSubColor(Color.white);
+            t.DrawLine(10, 10, 14, 10);
+        });
+        Assert.Equal(new Color(0.5f, 0, 0, 1), td.Texture.GetPixel(1, 1));
+        Assert.Equal(Red, td.Texture.GetPixel(10, 10));
+        Assert.Equal(Color.white, td.Texture.GetPixel(11, 10));
+        Assert.Equal(Red, td.Texture.GetPixel(12, 10));
+    }
+}
+
+public class VectorDrawTests
+{
+    [Fact]
+    public void ParsesEveryVerbWithRelativeAndPackedNumbers()
+    {
+        var path = new VectorDraw.Path();
+        path.ParsePath("M10,10l5-5H30V40C1 2 3 4 5 6S1 2 3 4q1 2 3 4A5 5 0 0 1 7 8Zm1.5.5");
+        Assert.Equal(new[] { "MOVE", "LINE", "HLINE", "VLINE", "CURVE", "SCURVE", "CURVE", "ARC", "CLOSE", "MOVE" },
+            path.commands.Select(c => c.type.ToString()));
+        Assert.Equal(new Vector2(5, -5), path.commands[1].point1);
+        Assert.False(path.commands[1].absolute);
+        Assert.Equal(new Vector2(5, 6), path.commands[4].point3);
+        Assert.Equal(new Vector2(1, 2), path.commands[6].point2);
+        Assert.Equal(new Vector2(7, 8), path.commands[7].point3);
+        Assert.Equal(new Vector2(1.5f, 0.5f), path.commands[9].point1);
+    }
+
+    [Fact]
+    public void DrawsPathsScaledOntoATexture()
+    {
+        var td = new TextureDraw(100, 100, true, false);
+        var svg = new VectorDraw.SVG { width = 50, height = 50 };
+        svg.paths.Add(new VectorDraw.Path());
+        svg.paths[0].ParsePath("M5 5 h20 v10 L5 15 z");
+        td.Begin();
+        td.Clear();
+        new VectorDraw(td).DrawSvg(svg, 100);
+        td.End();
+        Color lit = Color.white;
+        Assert.Equal(lit, td.Texture.GetPixel(30, 10));
+        Assert.Equal(lit, td.Texture.GetPixel(50, 20));
+        Assert.Equal(lit, td.Texture.GetPixel(30, 30));
+        Assert.Equal(lit, td.Texture.GetPixel(10, 20));
+        Assert.Equal(Color.black, td.Texture.GetPixel(30, 20));
+    }
+}
+
+public class ShapeTests
+{
+    static float Area(Vector3 a, Vector3 b, Vector3 c) { return Math.Abs((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x)) / 2; }
+
+    [Fact]
+    public void LoadsShapeFilesAndRasterizesThem()
+    {
+        string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "shapes");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "test.txt"),
+            "object: box\nshape:\npolygon: 4\nangle: 45\ncolor: Green\n\n" +
+            "object: arrow\nrotate: 2\nshape:\n(0, 0, 0)\n(0, 0, 0)\n(4, 0, 0)\n(4, 4, 0)\n(2, 1, 0)\n(0, 4, 0)\n(0, 0, 0)\n");
+        var shapes = new ShapeDraw();
+        shapes.LoadShapes("shapes/test");
+
+        var box = shapes.GetShapeObject("box");
+        Assert.Equal(TextureDraw.Palette16.Instance.green, box.shapes[0].color);
+        Assert.Equal(5, box.shapes[0].points.Length);
+        var arrow = shapes.GetShapeObject("arrow").shapes[0];
+        Assert.Equal(2, shapes.GetShapeObject("arrow").rotate);
+        Assert.Equal(6, arrow.points.Length);
+
+        arrow.Triangulate();
+        Assert.Equal(9, arrow.triangleIndices.Length);
+        float area = 0;
+        for (int i = 0; i < 9; i += 3)
+            area += Area(arrow.points[arrow.triangleIndices[i]], arrow.points[arrow.triangleIndices[i + 1]], arrow.points[arrow.triangleIndices[i + 2]]);
+        Assert.Equal(10, area, 3);
+
+        var td = new TextureDraw(60, 60, true, false);
+        var ras = new Rasterizer { TextureDraw = td };
+        ras.Begin();
+        ras.SetScale(1);
+        ras.SetCenter(new Vector3(30, 30, 0));
+        ras.DrawShapeObject(box, Vector3.zero, 0, 10, Color.white);
+        ras.End();
+        Assert.Equal(Color.white, td.Texture.GetPixel(37, 30));
+        Assert.Equal(Color.black, td.Texture.GetPixel(30, 30));
+
+        GL.vertices.Clear();
+        ras.openGLRendering = true;
+        ras.Begin();
+        ras.DrawShapeObject(box, Vector3.zero, 0, 10, Color.white);
+        Assert.Equal(6, GL.vertices.Count);
+    }
+
+    [Fact]
+    public void TriangulatesConcavePolygonsInEitherWinding()
+    {
+        var comb = new[] { new Vector3(0, 0), new Vector3(6, 0), new Vector3(6, 4), new Vector3(5, 4), new Vector3(5, 1),
+            new Vector3(3, 1), new Vector3(3, 4), new Vector3(2, 4), new Vector3(2, 1), new Vector3(1, 1), new Vector3(1, 4), new Vector3(0, 4) };
+        foreach (var points in new[] { comb, comb.Reverse().ToArray() }) {
+            var triangles = new Polygon(points.Append(points[0]).ToArray()).Triangulate();
+            Assert.Equal(points.Length - 2, triangles.Count);
+            Assert.Equal(15, triangles.Sum(t => Area(t.Points[0].Vector3, t.Points[1].Vector3, t.Points[2].Vector3)), 3);
+            Assert.All(triangles.SelectMany(t => t.Points), p => Assert.Contains(p.Vector3, points));
+        }
+    }
+}
+
+public class PixelTextTests
+{
+    static int Leftmost(int align)
+    {
+        var td = new TextureDraw(120, 40, true, false);
+        var text = new PixelText();
+        text.Init();
+        td.Begin();
+        td.Clear();
+        text.DrawText(td, 60, 30, "Hi 42", 2, Color.white, align);
+        td.End();
+        for (int x = 0; x < td.width; x++)
+            for (int y = 0; y < td.height; y++)
+                if (td.Texture.GetPixel(x, y) == Color.white) return x;
+        return -1;
+    }
+
+    [Fact]
+    public void DrawsTextAndAlignmentMovesIt()
+    {
+        int left = Leftmost(1), centre = Leftmost(0), right = Leftmost(2);
+        Assert.Equal(60, left);
+        Assert.True(centre < left && right < centre);
+    }
+}
+
+public class GridTests
+{
+    [Fact]
+    public void PushPullAndShockwavesRelaxBackToRest()
+    {
+        var grid = Grid.Instance;
+        grid.speedScale = 1;
+        grid.Init(320, 320);
+        GridPoint p = grid.grid[12, 10];
+        grid.Push(160, 160);
+        Assert.True(p.dx > 0);
+        grid.Pull(300, 160, 4, 4);
+        grid.Shockwave(100, 100);
+        Assert.True(grid.grid[7, 6].dx > 0 && grid.grid[5, 6].dx < 0);
+        grid.Update();
+        Assert.NotEqual(p.ox, p.x);
+        for (int i = 0; i < 300; i++) grid.Update();
+        foreach (GridPoint q in grid.grid) {
+            Assert.Equal(q.ox, q.x, 0.5f);
+            Assert.Equal(q.oy, q.y, 0.5f);
+        }
+    }
+}
+
+public class ParticlesTests
+{
+    [Fact]
+    public void CreateUpdateAndReset()
+    {
+        Grid.Instance.Init(768, 576);
+        Grid.Instance.speedScale = 1;
+        var particles = Particles.Instance;
+        particles.Init();
+        Particle p = particles.Create(100, 100, 2, 255, 0, 0, 0, 1);
+        Assert.True(p.active > 0);
+        Assert.Equal(116, p.x, 0.01f);
+        particles.Update();
+        Assert.Equal(132, p.x, 0.01f);
+        Assert.True(p.dx < 16);
+        particles.ResetAll();
+        Assert.All(particles.partarray, q => Assert.Equal(0, q.active));
+        Assert.Equal(0, particles.slotcount);
+    }
+}
