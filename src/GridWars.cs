@@ -394,7 +394,7 @@ public class GridWars : MonoBehaviour
         if (Input.GetKeyDown("p")) paused = !paused;
 
         UpdateStats();
-        PixelRender.Instance.lowLOD--;
+        if (PixelRender.Instance.lowLOD > 0) PixelRender.Instance.lowLOD--;
         if(fps > 0 && fps < 48) {
             PixelRender.Instance.lowLOD++;
             if(PixelRender.Instance.lowLOD > 40) PixelRender.Instance.lowLOD = 80;

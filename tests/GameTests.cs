@@ -77,6 +77,23 @@ public class StartTests
         Assert.Contains(all, p => grid.GetPixel(p.x, p.y) != Color.black);
         Assert.Contains(all, p => game.GetPixel(p.x, p.y) == pink);
     }
+
+    [Fact]
+    public void LowDetailWhenSlow()
+    {
+        Host.Build("game");
+        Play.Frames(5);
+        Assert.Equal(0, PixelRender.Instance.lowLOD);
+        Assert.Equal("", Host.Object("BScore Text").GetComponent<Text>().text);
+        Time.unscaledDeltaTime = 0.05f;
+        try {
+            Play.Frames(20);
+        } finally {
+            Time.unscaledDeltaTime = 0.02f;
+        }
+        Assert.True(PixelRender.Instance.lowLOD > 0);
+        Assert.Equal(Play.Label("BScore"), Host.Object("BScore Text").GetComponent<Text>().text);
+    }
 }
 
 public class PlayTests
