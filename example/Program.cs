@@ -181,18 +181,19 @@ public static class Host
         return status;
     }
 
-    /// <summary>Writes the screen as a binary PPM, top row first: each image drawn over the one before by its alpha.</summary>
+    /// <summary>Writes the screen as a binary PPM, top row first: each shown image drawn over the one before by its alpha.</summary>
     static string Screenshot(string file)
     {
-        if (screen.Count == 0) return "this scene draws no image\n";
-        Texture2D bottom = screen[0].sprite.texture;
+        var shown = screen.Where(i => i.gameObject.activeInHierarchy).ToList();
+        if (shown.Count == 0) return "this scene draws no image\n";
+        Texture2D bottom = shown[0].sprite.texture;
         using (var f = File.Create(file)) {
             byte[] header = System.Text.Encoding.ASCII.GetBytes("P6\n" + bottom.width + " " + bottom.height + "\n255\n");
             f.Write(header, 0, header.Length);
             for (int y = bottom.height - 1; y >= 0; y--) {
                 for (int x = 0; x < bottom.width; x++) {
                     Color c = bottom.GetPixel(x, y);
-                    foreach (Image layer in screen.Skip(1)) {
+                    foreach (Image layer in shown.Skip(1)) {
                         Color p = layer.sprite.texture.GetPixel(x, y);
                         c = Color.Lerp(c, p, p.a);
                     }

@@ -35,11 +35,8 @@ public class FastRandom {
 		return NextUInt() * (1.0 / 4294967296.0);
 	}
 
-	/// <summary>lower &lt;= n &lt; upper; lower itself when the range is empty.</summary>
+	/// <summary>lower &lt;= n &lt; upper.</summary>
 	public int Next(int lower, int upper) {
-		if (upper <= lower) {
-			return lower;
-		}
 		return lower + (int)(NextDouble() * ((long)upper - lower));
 	}
 }

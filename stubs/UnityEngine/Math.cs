@@ -147,7 +147,7 @@ namespace UnityEngine
         {
             float d = radians / Mathf.Deg2Rad % 360;
             if (d < 0) d += 360;
-            return d >= 359.9999f ? 0 : d;
+            return d >= 359.9999f ? 0 : d + 0f;
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)
