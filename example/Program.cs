@@ -135,15 +135,14 @@ public static class Host
                 return Status() + "\n";
             case "click": return Click(rest);
             case "touch":
+                var stick = Object(string.Join(" ", words.Skip(1).SkipLast(2))).GetComponent<Joystick>();
+                var touch = new PointerEventData { position = new Vector2(float.Parse(words[^2]), float.Parse(words[^1])) };
+                if (held.Add(stick)) stick.OnPointerDown(touch);
+                else stick.OnDrag(touch);
+                return "";
             case "release":
-                bool down = words[0] == "touch";
-                int n = down ? words.Length - 2 : words.Length;
-                var joystick = Object(string.Join(" ", words.Skip(1).Take(n - 1))).GetComponent<Joystick>();
-                var e = new PointerEventData();
-                if (down) e.position = new Vector2(float.Parse(words[n]), float.Parse(words[n + 1]));
-                if (!down) { if (held.Remove(joystick)) joystick.OnPointerUp(e); }
-                else if (held.Add(joystick)) joystick.OnPointerDown(e);
-                else joystick.OnDrag(e);
+                var released = Object(rest).GetComponent<Joystick>();
+                if (held.Remove(released)) released.OnPointerUp(new PointerEventData());
                 return "";
             case "key": Input.SetKey(rest, true); return "";
             case "keyup": Input.SetKey(rest, false); return "";
