@@ -30,8 +30,8 @@ namespace GooglePlayGames
             return Instance;
         }
 
-        public Gravity PopupGravity { get; private set; }
-        public void SetGravityForPopups(Gravity gravity) { PopupGravity = gravity; }
+        /// <summary>No popups are shown here.</summary>
+        public void SetGravityForPopups(Gravity gravity) { }
 
         public ILocalUser localUser { get { return this; } }
         public bool authenticated { get; private set; }

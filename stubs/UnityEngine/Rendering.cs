@@ -17,14 +17,12 @@ namespace UnityEngine
         readonly Color[] pixels;
         public int width { get; }
         public int height { get; }
-        public TextureFormat format { get; }
         public FilterMode filterMode;
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            this.format = format;
             pixels = new Color[width * height];
         }
 
@@ -67,9 +65,8 @@ namespace UnityEngine
     public class Material : Object
     {
         public readonly Shader shader;
-        readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         public Material(Shader shader) { this.shader = shader; }
-        public void SetInt(string property, int value) { ints[property] = value; }
+        public void SetInt(string property, int value) { }
         public bool SetPass(int pass) { return true; }
     }
 
@@ -78,13 +75,12 @@ namespace UnityEngine
         public const int TRIANGLES = 4;
         /// <summary>The vertices issued since the frame began.</summary>
         public static readonly List<Vector3> vertices = new List<Vector3>();
-        static Color current;
 
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void Begin(int mode) { }
         public static void End() { }
-        public static void Color(Color c) { current = c; }
+        public static void Color(Color c) { }
         public static void Vertex3(float x, float y, float z) { vertices.Add(new Vector3(x, y, z)); }
     }
 
