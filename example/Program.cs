@@ -86,7 +86,7 @@ public static class Host
     static void BuildGame(bool gl)
     {
         Application.identifier = "com.example.gridwars";
-        New("GridWars").AddComponent<GridWars>();
+        New("GridWars").AddComponent<GridWars>().enableAds = Environment.GetEnvironmentVariable("ADS") == "on";
         New("Main Camera").AddComponent<Camera>();
         var canvas = New("DrawCanvas");
         New("PixelRender", canvas).AddComponent<PixelRender>().openGLRendering = gl;
@@ -131,17 +131,23 @@ public static class Host
         string rest = string.Join(" ", words.Skip(1));
         switch (words[0]) {
             case "frames":
-                for (int i = int.Parse(words[1]); i > 0; i--) Engine.RunFrame();
+                if (words.Length != 2 || !int.TryParse(words[1], out int frames)) return "frames needs a count: " + line + "\n";
+                for (int i = frames; i > 0; i--) Engine.RunFrame();
                 return Status() + "\n";
             case "click": return Click(rest);
             case "touch":
-                var stick = Object(string.Join(" ", words.Skip(1).SkipLast(2))).GetComponent<Joystick>();
-                var touch = new PointerEventData { position = new Vector2(float.Parse(words[^2]), float.Parse(words[^1])) };
+                if (words.Length < 4 || !float.TryParse(words[^2], out float x) || !float.TryParse(words[^1], out float y))
+                    return "touch needs a name and two numbers: " + line + "\n";
+                string name = string.Join(" ", words.Skip(1).SkipLast(2));
+                var stick = FindJoystick(name);
+                if (stick == null) return name + " is not a joystick\n";
+                var touch = new PointerEventData { position = new Vector2(x, y) };
                 if (held.Add(stick)) stick.OnPointerDown(touch);
                 else stick.OnDrag(touch);
                 return "";
             case "release":
-                var released = Object(rest).GetComponent<Joystick>();
+                var released = FindJoystick(rest);
+                if (released == null) return rest + " is not a joystick\n";
                 if (held.Remove(released)) released.OnPointerUp(new PointerEventData());
                 return "";
             case "key": Input.SetKey(rest, true); return "";
@@ -151,14 +157,16 @@ public static class Host
         }
     }
 
+    static Joystick FindJoystick(string name) { return objects.TryGetValue(name, out var go) ? go.GetComponent<Joystick>() : null; }
+
     static string Click(string name)
     {
+        if (!objects.ContainsKey(name)) return name + " is not in this scene\n";
         if (!Object(name).activeInHierarchy) return name + " is not shown\n";
-        var ui = Object("GameUI").GetComponent<GameUI>();
         switch (name) {
             case "PlayButton": GridWars.Instance.NewGame(); break;
-            case "SoundsButton": ui.ToggleSounds(); break;
-            case "PrivacyButton": ui.ShowPrivacy(); break;
+            case "SoundsButton": Object("GameUI").GetComponent<GameUI>().ToggleSounds(); break;
+            case "PrivacyButton": Object("GameUI").GetComponent<GameUI>().ShowPrivacy(); break;
             case "BombButton": GridWars.Instance.ExplodeSuperBomb(); break;
             default: return name + " is not a button\n";
         }
@@ -175,7 +183,8 @@ public static class Host
         }
         if (scene == "drawdemo") return "DrawDemo drawn";
         string status = string.Join(" ", new[] { "BScore", "BLives", "BBombs", "BMult", "BMessage" }.Select(n => n + " \"" + Label(n) + "\""));
-        status += " | shown:" + string.Concat(new[] { "BTitle", "PlayButton", "SoundsButton", "PrivacyButton" }.Where(n => Object(n).activeSelf).Select(n => " " + n));
+        status += " | shown:" + string.Concat(new[] { "BTitle", "PlayButton", "SoundsButton", "PrivacyButton" }.Where(n => Object(n).activeSelf)
+            .Select(n => " " + n + (n == "BTitle" ? "" : " \"" + Label(n) + "\"")));
         if (scene == "gl") status += " | GL vertices: " + GL.vertices.Count;
         return status;
     }

@@ -17,6 +17,7 @@ static class TestSettings
         File.Delete(prefs);
         Environment.SetEnvironmentVariable("PLAYERPREFS", prefs);
         Environment.SetEnvironmentVariable("PRIVACY_URL", null);
+        Environment.SetEnvironmentVariable("ADS", null);
     }
 }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using GooglePlayGames;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -70,18 +69,13 @@ public class MenuAndServiceTests
     [Fact]
     public void FinishedRewardedAdGivesTwoMoreLives()
     {
-        Host.Build("game");
-        Play.Frames(2);
-        GridWars.Instance.enableAds = true;
-        Play.Run("click PlayButton", "frames 2");
-        Assert.Equal("Lives:3", Play.Label("BLives"));
-        Assert.Equal("Get Ready", Play.Label("BMessage"));
-
-        Host.Build("game");
-        Play.Frames(2);
-        GridWars.Instance.enableAds = true;
-        Advertisement.Initialize("test", true);
-        Play.Run("click PlayButton", "frames 2");
+        Environment.SetEnvironmentVariable("ADS", "on");
+        try {
+            Host.Build("game");
+        } finally {
+            Environment.SetEnvironmentVariable("ADS", null);
+        }
+        Play.Run("frames 2", "click PlayButton", "frames 2");
         Assert.Equal("Lives:5", Play.Label("BLives"));
         Assert.Equal("Lives +2", Play.Label("BMessage"));
     }

@@ -115,14 +115,18 @@ namespace UnityEngine.Advertisements
     }
 
     /// <summary>No ad network here: an ad is ready only in test mode, and a test ad always finishes.</summary>
+    /// <summary>
+    /// The ad service is not rebuilt: once initialized, in either mode, an ad is ready and showing it
+    /// answers Finished (no ad is played here); before Initialize none is ready and showing answers Failed.
+    /// </summary>
     public static class Advertisement
     {
-        static bool testMode;
-        public static void Initialize(string gameId, bool testMode) { Advertisement.testMode = testMode; }
-        public static bool IsReady(string placementId) { return testMode; }
+        static bool initialized;
+        public static void Initialize(string gameId, bool testMode) { initialized = true; }
+        public static bool IsReady(string placementId) { return initialized; }
         public static void Show(string placementId, ShowOptions options)
         {
-            options.resultCallback?.Invoke(testMode ? ShowResult.Finished : ShowResult.Failed);
+            options.resultCallback?.Invoke(initialized ? ShowResult.Finished : ShowResult.Failed);
         }
     }
 }
