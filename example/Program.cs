@@ -161,8 +161,8 @@ public static class Host
 
     static string Click(string name)
     {
-        if (!objects.ContainsKey(name)) return name + " is not in this scene\n";
-        if (!Object(name).activeInHierarchy) return name + " is not shown\n";
+        if (!objects.TryGetValue(name, out var clicked)) return name + " is not in this scene\n";
+        if (!clicked.activeInHierarchy) return name + " is not shown\n";
         switch (name) {
             case "PlayButton": GridWars.Instance.NewGame(); break;
             case "SoundsButton": Object("GameUI").GetComponent<GameUI>().ToggleSounds(); break;

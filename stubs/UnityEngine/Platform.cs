@@ -114,7 +114,6 @@ namespace UnityEngine.Advertisements
         public Action<ShowResult> resultCallback;
     }
 
-    /// <summary>No ad network here: an ad is ready only in test mode, and a test ad always finishes.</summary>
     /// <summary>
     /// The ad service is not rebuilt: once initialized, in either mode, an ad is ready and showing it
     /// answers Finished (no ad is played here); before Initialize none is ready and showing answers Failed.
