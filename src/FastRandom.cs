@@ -35,8 +35,8 @@ public class FastRandom {
 		return NextUInt() * (1.0 / 4294967296.0);
 	}
 
-	/// <summary>lower &lt;= n &lt; upper.</summary>
+	/// <summary>lower &lt;= n &lt;= upper.</summary>
 	public int Next(int lower, int upper) {
-		return lower + (int)(NextDouble() * ((long)upper - lower));
+		return lower + (int)(NextDouble() * ((long)upper - lower + 1));
 	}
 }

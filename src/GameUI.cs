@@ -1,8 +1,8 @@
 /*
  * Runs the menu buttons: it finds the title, play, sounds and privacy objects by name, shows them
  * only while the game is over or the title is up and play is not paused, and flips and saves the
- * sound setting. The sounds button is looked up twice: once in Start for showing and hiding, and
- * again in Update to get its PixelButton for the label.
+ * sound setting. The sounds button is looked up once, in Start, for showing and hiding; Update
+ * takes its PixelButton from it for the label.
  */
 using UnityEngine;
 using System;
@@ -30,7 +30,7 @@ public class GameUI : MonoBehaviour {
 	void	Update () {
 		// terrible race condition fix
 		if (!soundsButton) {
-			soundsButton = GameObject.Find ("SoundsButton");
+			soundsButton = soundButton;
 			toggleSounds = soundsButton.GetComponent<PixelButton> ();
 			UpdateToggle ();
 		}

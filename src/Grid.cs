@@ -161,7 +161,13 @@ public class Grid {
 		BuildLines ();
 		ResetAll ();
 
-		// Dropping the list makes the next Draw build renderers for the new point counts.
+		// Dropping the list, and the objects it holds, makes the next Draw build renderers for the new
+		// point counts.
+		if (renderers != null) {
+			foreach (LineRenderer old in renderers) {
+				if (old) UnityEngine.Object.Destroy(old.gameObject);
+			}
+		}
 		renderers = null;
 	}
 
@@ -221,8 +227,8 @@ public class Grid {
 		if (NUMGPOINTSW == 0) return;
 		LineRenderer	lr;
 		// The first call builds one renderer per column and then one per row under the GridWars
-		// object, in the same order the loops below read them back. Every fourth line is twice as
-		// wide.
+		// object, in the same order the loops below read them back, then the border and the shadow.
+		// Every fourth line is twice as wide.
 		if (renderers == null) {
 			renderers = new List<LineRenderer>();
 			GameObject	parent = GameObject.Find ("GridWars");
@@ -262,6 +268,7 @@ public class Grid {
 			lr.SetPosition(2, new Vector3((float)PLAYFIELDW + b, (float)PLAYFIELDH + b, -9));
 			lr.SetPosition(3, new Vector3(-b, (float)PLAYFIELDH + b, -9));
 			lr.SetPosition(4, new Vector3(-b, -b, -9));
+			renderers.Add (lr);
 
 			float	sbw = 10;
 			float	sb = 0;
@@ -279,6 +286,7 @@ public class Grid {
 			lr.SetPosition(2, new Vector3((float)PLAYFIELDW + sb, (float)PLAYFIELDH + sb, 5));
 			lr.SetPosition(3, new Vector3(-sb, (float)PLAYFIELDH + sb, 5));
 			lr.SetPosition(4, new Vector3(-sb, -sb, 5));
+			renderers.Add (lr);
 		}
 		int x;
 		int y;

@@ -389,10 +389,13 @@ public class GridWars : MonoBehaviour
         if (noLerp) camera.transform.position = new Vector3(x, y, -10);
     }
 
-    void FixedUpdate()
+    void Update()
     {
         if (Input.GetKeyDown("p")) paused = !paused;
+    }
 
+    void FixedUpdate()
+    {
         UpdateStats();
         if (PixelRender.Instance.lowLOD > 0) PixelRender.Instance.lowLOD--;
         if(fps > 0 && fps < 48) {
@@ -442,7 +445,7 @@ public class GridWars : MonoBehaviour
             Spawn(gcount);
 
         speedScale *= 0.8f;
-        UpdateAll();
+        if (!gameover) UpdateAll();
         BlackHoleParticles();
         FollowPlayer();
         gridpoint.speedScale = speedScale * 0.8f;
@@ -971,12 +974,12 @@ public class GridWars : MonoBehaviour
 
     static float Sin(float f)
     {
-        return Mathf.Sin(f);
+        return Mathf.Sin(f * Mathf.Deg2Rad);
     }
 
     static float Cos(float f)
     {
-        return Mathf.Cos(f);
+        return Mathf.Cos(f * Mathf.Deg2Rad);
     }
 
     static float Abs(float f)
@@ -990,7 +993,7 @@ public class GridWars : MonoBehaviour
     }
 
     static int Rand(float s, float e) {
-        return (int)(s + (float)rnd.NextDouble() * (e - s)); 
+        return (int)Math.Floor(s + rnd.NextDouble() * (e - s + 1));
     }
 
     static int Rand(int s, int e) {
@@ -1664,7 +1667,7 @@ public class GridWars : MonoBehaviour
                 KillPlayer();
             } 
             
-            if (r % (rate + 42 - sz) == 0) Birth();
+            if ((int)(r / (rate + 42 - sz)) != (int)((r - speedScale) / (rate + 42 - sz))) Birth();
         }
 
         void Birth()
@@ -1754,7 +1757,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.le_hit_snd, 1, snd, vol);
+            PlaySound2(SoundFx.le_born_snd, 1, snd, vol);
 
             le source = (le)CreateFromPool<le>();
             source.x = x;
@@ -2352,8 +2355,8 @@ public class GridWars : MonoBehaviour
             y += dy * speedScale;
 
             if(Rand(0,1) > 0) {
-                dx += Rand(-.2f, .2f);
-                dy += Rand(-.2f, .2f);
+                dx += Rnd(-.2f, .2f);
+                dy += Rnd(-.2f, .2f);
             }
 
             if (x < 8) {
@@ -2821,7 +2824,7 @@ public class GridWars : MonoBehaviour
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
             PlaySound2(SoundFx.nme5_born_snd, 1, snd, vol);
 
-            nme5 source = new nme5();
+            nme5 source = (nme5)CreateFromPool<nme5>();
             source.sndchindex = sndindex++;
             if (sndindex > 7) sndindex = 0;
             source.x = x;
@@ -3342,9 +3345,9 @@ public class GridWars : MonoBehaviour
                 }
             }
             float rx = Sqr(dx * dx + dy * dy);
-            if (rx > speed_nme) {
-                dx = dx / rx * speed_nme;
-                dy = dy / rx * speed_nme;
+            if (rx > speed_nme7) {
+                dx = dx / rx * speed_nme7;
+                dy = dy / rx * speed_nme7;
             }
 
             x1 = (float)x - px;
@@ -3661,6 +3664,7 @@ public class GridWars : MonoBehaviour
             if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 656f) {
                 PowerUp();
                 die = true;
+                Remove();
             }
 
             if (move > 0) {

@@ -91,7 +91,7 @@ public class Particle
         position.y = y;
 
         obj.transform.position =  position;
-        obj.transform.localRotation = Quaternion.Euler(0, 0, r);
+        obj.transform.localRotation = Quaternion.Euler(0, 0, Mathf.Atan2(dy, dx) * Mathf.Rad2Deg);
     }
 
     public void UpdateWide()

@@ -76,7 +76,7 @@ public class Particles
     }
     public void Create(float x, float y, int typ, Color clr, int rot = 0,float sz=1)
     {
-        Create(x, y, typ, (int)clr.r, (int)clr.g, (int)clr.b, rot, sz);
+        Create(x, y, typ, (int)(clr.r * 255), (int)(clr.g * 255), (int)(clr.b * 255), rot, sz);
         return;
     }
 
@@ -92,7 +92,6 @@ public class Particles
         par.g = g;
         par.b = b;
         par.a = 1;
-        par.trail = null;
         if (par.obj)par.obj.SetActive(false);
         if (par.trail) par.trail.Clear();
         par.active=random.Next(particlelife-20,particlelife);
@@ -107,38 +106,38 @@ public class Particles
 
             case 1:
                 speed = 2*8;
-                par.dx = (float)Math.Cos(rot) * speed;
-                par.dy = (float)Math.Sin(rot) * speed;
+                par.dx = (float)Math.Cos(rot * Mathf.Deg2Rad) * speed;
+                par.dy = (float)Math.Sin(rot * Mathf.Deg2Rad) * speed;
                 par.active = 24;
                 break;
             case 2:
-                ang = rot;
+                ang = rot * Mathf.Deg2Rad;
                 speed = 8;
                 par.dx = (float)Math.Cos(ang) * speed;
                 par.dy = (float)Math.Sin(ang) * speed;
                 break;
             case 8:
-                ang = 120 * random.Next(0, 2) + rot;
+                ang = (120 * random.Next(0, 2) + rot) * Mathf.Deg2Rad;
                 speed = Rnd(3, 10);
                 par.dx = (float)Math.Cos(ang) * speed;
                 par.dy = (float)Math.Sin(ang) * speed;
                 break;
             case 3:
-                ang = 90 * random.Next(0, 3) + rot;
+                ang = (90 * random.Next(0, 3) + rot) * Mathf.Deg2Rad;
                 speed = Rnd(3,10);
                 par.dx = (float)Math.Cos(ang) * speed;
                 par.dy = (float)Math.Sin(ang) * speed;
                 break;
             case 6:
-                ang = 45 * random.Next(0, 7) + rot;
+                ang = (45 * random.Next(0, 7) + rot) * Mathf.Deg2Rad;
                 speed = Rnd(3, 10);
                 par.dx = (float)Math.Cos(ang) * speed;
                 par.dy = (float)Math.Sin(ang) * speed;
                 break;
             case 7:
                 speed = Rnd(0.5f, 1);
-                par.dx = (float)Math.Cos(rot) * speed;
-                par.dy = (float)Math.Sin(rot) * speed;
+                par.dx = (float)Math.Cos(rot * Mathf.Deg2Rad) * speed;
+                par.dy = (float)Math.Sin(rot * Mathf.Deg2Rad) * speed;
                 break;
             case 9:
                 ang = random.Next(0, 359);

@@ -502,7 +502,7 @@ public class PixelRender : MonoBehaviour
             Particle pt = p.partarray[i];
             if (pt.active > 1)
             {
-                pt.a = new Color(pt.r, pt.g, pt.b).grayscale;
+                pt.a = new Color(pt.r / 255f, pt.g / 255f, pt.b / 255f).grayscale;
                 DrawParticle(pt);
             }
         }
@@ -592,7 +592,7 @@ public class PixelRender : MonoBehaviour
 
                     Vector3 v2 = new Vector3(gp1.x, gp1.y, 0);
 
-                    if (y % ww == 0)
+                    if (x > 0 && y % ww == 0)
                     {
                         bool tLight = ((y % wh) == 0);
 
@@ -632,7 +632,7 @@ public class PixelRender : MonoBehaviour
 
                     Vector3 v2 = new Vector3(gp1.x, gp1.y, 0);
 
-                    if (x % ww == 0)
+                    if (y > 0 && x % ww == 0)
                     {
                         bool tLight = ((x % wh) == 0);
 

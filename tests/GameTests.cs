@@ -163,11 +163,20 @@ public class PlayTests
         Assert.NotEmpty(GridWars.nme1_list);
         Assert.Empty(GridWars.ge_list);
 
+        // A generator of diamonds gives birth within its period; the early waves make none.
+        var generator = GridWars.ge.Create(GridWars.pe.x + 300, GridWars.pe.y, 2, 60, 20, 0);
+        for (int i = 0; i < 120 && GridWars.nme2_list.Count == 0; i++) Play.Frames(1);
+        Assert.NotEmpty(GridWars.nme2_list);
+        generator.Remove();
+        Play.Frames(1);
+
         spawn.Invoke(null, new object[] { 444 });
         Assert.Single(GridWars.ge_list);
         Play.Run("click BombButton", "frames 1");
         Play.Frames(60);
         for (int i = 0; i < 40; i++) spawn.Invoke(null, new object[] { 9933 });
+        var enemyType = typeof(GridWars).GetMethod("EnemyType", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Contains(9, Enumerable.Range(0, 300).Select(i => (int)enemyType.Invoke(null, new object[] { 9900 })));
         int kinds = new System.Collections.IList[] { GridWars.nme_list, GridWars.nme1_list, GridWars.nme2_list, GridWars.nme3_list,
             GridWars.nme4_list, GridWars.nme5_list, GridWars.le_list, GridWars.nme6_list, GridWars.nme7_list }.Count(l => l.Count > 0);
         Assert.True(kinds >= 4);
@@ -250,6 +259,10 @@ public class PlayTests
             Play.PinwheelAt(GridWars.pe.x, GridWars.pe.y);
             Play.Frames(1);
         }
+        var generator = GridWars.ge.Create(GridWars.pe.x + 200, GridWars.pe.y, 1, 100, 0, 100000);
+        generator.Remove();
+        Play.Frames(1);
+        Assert.Single(GridWars.entity.GetEntityPool(1), e => e == generator);
         Play.Frames(160);
         Assert.Equal("Lives:0", Play.Label("BLives"));
         Assert.Equal("Game Over ", Play.Label("BMessage"));

@@ -241,6 +241,20 @@ public class GridTests
             Assert.Equal(q.oy, q.y, 0.5f);
         }
     }
+
+    [Fact]
+    public void InitAgainReplacesTheLineObjects()
+    {
+        Host.Build("game");
+        Play.Frames(1);
+        var grid = Grid.Instance;
+        grid.Draw();
+        GameObject lines = GameObject.Find("lines"), borders = GameObject.Find("borders");
+        grid.Init();
+        grid.Draw();
+        Assert.False((bool)lines || (bool)borders);
+        Assert.True((bool)GameObject.Find("lines") && (bool)GameObject.Find("borders"));
+    }
 }
 
 public class ParticlesTests
@@ -261,5 +275,23 @@ public class ParticlesTests
         particles.ResetAll();
         Assert.All(particles.partarray, q => Assert.Equal(0, q.active));
         Assert.Equal(0, particles.slotcount);
+
+        particles.Create(100, 100, 2, new Color(0.5f, 1, 0));
+        Assert.Equal((127f, 255f, 0f), (particles.partarray[0].r, particles.partarray[0].g, particles.partarray[0].b));
+    }
+
+    [Fact]
+    public void AReusedSlotKeepsItsTrailAndRecoloursIt()
+    {
+        Host.Build("game");
+        Play.Frames(1);
+        var particles = GridWars.part;
+        Particle p = particles.Create(100, 100, 2, 255, 0, 0, 0, 1);
+        p.Draw();
+        TrailRenderer trail = p.trail;
+        for (int i = 0; i < particles.numparticles; i++) particles.Create(100, 100, 2, 0, 255, 0, 0, 1);
+        p.Draw();
+        Assert.Same(trail, p.trail);
+        Assert.Equal(new Color(0, 1, 0, 1), trail.startColor);
     }
 }
