@@ -108,7 +108,9 @@ public class PixelText2 {
 	}
 
 	public int DrawChar(TextureDraw td,  float x,  float y,  char c,  float size,  Color clr, bool extentsOnly=false, Rasterizer ras=null) {
-		int[] ac = asteroids_font[((int)c)-32].points;
+		// A character the font has no glyph for is drawn as a space.
+		int g = ((int)c)-32;
+		int[] ac = (g >= 0 && g < asteroids_font.Length ? asteroids_font[g].points : null) ?? asteroids_font[0].points;
 		int up=1;
 		float minOffset=x;
 
@@ -164,7 +166,7 @@ public class PixelText2 {
 		for ( int l = 0; l < text.Length; l++ )
 		{
 			char c = text[l];
-			offset = DrawChar(td, x,  y,  c,  1,  clr, true );
+			offset = DrawChar(td, x,  y,  c,  scale,  clr, true );
 			totalSize += offset;
 		}
 		if( align==0 ) {

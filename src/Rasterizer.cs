@@ -209,8 +209,6 @@ public class Rasterizer {
 			if( triangleMeshMode ) {
 				for( int j=0;j< shape.triangleIndices.Length; j+=3 ) {
 					Vector3 v1 = pos+shape.pointsComputed[ shape.triangleIndices[ j+0 ] ];
-					GL.Vertex3(v1.x,v1.y,0); 
-					
 					Vector3 v2 = pos+shape.pointsComputed[ shape.triangleIndices[ j+1 ] ];
 					Vector3 v3 = pos+shape.pointsComputed[ shape.triangleIndices[ j+2 ] ];
 					

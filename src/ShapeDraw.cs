@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class ShapeDraw {
 	TextureDraw td;
@@ -83,7 +84,8 @@ public class ShapeDraw {
 	}
 	
     public void LoadShapes(string source) {
-        string[] split = Resources.Load<TextAsset>(source).text.Split('\n');
+        // The blank line added at the end flushes the last object's points and shapes.
+        string[] split = (Resources.Load<TextAsset>(source).text + "\n").Split('\n');
 		
 		ShapeObject shapeObject = new ShapeObject();
 		List<Shape> shapeList = new List<Shape>();
@@ -92,7 +94,8 @@ public class ShapeDraw {
 		
 		foreach (string line in split) {
 			string l = line.Trim();
-			if (l == "") {
+			// A new object flushes the previous one as a blank line does.
+			if (l == "" || l.StartsWith("object:")) {
 				if( shapeList.Count>0 ) {
 					shapeObject.shapes = shapeList.ToArray();
 					shapeList.Clear();
@@ -104,7 +107,8 @@ public class ShapeDraw {
 					shape.pointsComputed = points.ToArray();
 					points.Clear();
 				}
-			} else {
+			}
+			if (l != "") {
 				string[] param = l.Split(':');
 			
 				if (l.StartsWith("object:")) {
@@ -131,19 +135,19 @@ public class ShapeDraw {
 					shapeObject.trigger = param[1].Trim();
 				}
 				else if (l.StartsWith("radius:")) {
-					shapeObject.radius = float.Parse(param[1].Trim());
+					shapeObject.radius = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 				}
 				else if (l.StartsWith("rotate:")) {
-					shapeObject.rotate = float.Parse(param[1].Trim());
+					shapeObject.rotate = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 				}
 				else if (l.StartsWith("consume:")) {
 					shapeObject.consume = int.Parse(param[1].Trim());
 				}
 				else if (l.StartsWith("circle:")) {
-					shape.circle = float.Parse(param[1].Trim());
+					shape.circle = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 				}
 				else if (l.StartsWith("polygon:")) {
-					shape.polygon = (int)float.Parse(param[1].Trim());
+					shape.polygon = (int)float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 
 					points.Add(new Vector3(0,0,0));
 					for( int a=0; a < shape.polygon; a++ ) {
@@ -159,10 +163,10 @@ public class ShapeDraw {
 					shape.outline = (int.Parse(param[1].Trim())>0);
 				}
 				else if (l.StartsWith("scale:")) {
-					shape.scale = float.Parse(param[1].Trim());
+					shape.scale = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 				}
 				else if (l.StartsWith("angle:")) {
-					shape.angle = float.Parse(param[1].Trim());
+					shape.angle = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
 				}
 				else if (l.StartsWith("color:")) {
 					shape.color = global::TextureDraw.Palette16.Instance.GetColor( param[1].Trim() );
@@ -170,9 +174,9 @@ public class ShapeDraw {
 				else if (l.StartsWith("(")) {
 					param = l.Replace("(","").Replace(")","").Split(',');
 				
-					float x = float.Parse(param[0].Trim());
-					float y = float.Parse(param[1].Trim());
-					float z = float.Parse(param[2].Trim());
+					float x = float.Parse(param[0].Trim(), CultureInfo.InvariantCulture);
+					float y = float.Parse(param[1].Trim(), CultureInfo.InvariantCulture);
+					float z = float.Parse(param[2].Trim(), CultureInfo.InvariantCulture);
 					points.Add( new Vector3(x,y,z) );
 				}
 			}

@@ -45,7 +45,7 @@ public class TextureDraw {
 
         if(alphaClear) {
             texture = new Texture2D(this.width, this.height, TextureFormat.RGBA32, false);
-            clearColor = new Color(250,0,0,0);
+            clearColor = new Color(250 / 255f, 0, 0, 0);
         }
         else {
             texture = new Texture2D(this.width, this.height, TextureFormat.RGB24, false);
@@ -139,10 +139,10 @@ public class TextureDraw {
     }
 
     void _DrawCircle(int cx, int cy, int radius, Color color) {
-        if (cx < 0 || cy < 0) {
+        if (cx + radius < 0 || cy + radius < 0) {
             return;
         }
-        if (cx >= width || cy >= height) {
+        if (cx - radius >= width || cy - radius >= height) {
             return;
         }
 

@@ -10,6 +10,7 @@ using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Loads SVG paths from Resources and draws them onto a TextureDraw.
@@ -32,18 +33,22 @@ public class VectorDraw
         SCURVE,
         CLOSE,
         ARC,
+        SQUAD,
     }
 
     public CommandType type = CommandType.MOVE;
     /// <summary>
     /// point1 is the end point for moves and lines, the first control point for curves and the
-    /// radii for arcs; point3 is the end point of curves and arcs; point2 is set only by cubic and
-    /// quadratic curves.
+    /// radii for arcs; point3 is the end point of curves and arcs; point2 is the second control
+    /// point of cubic, smooth cubic and quadratic curves. An arc also keeps its x axis rotation in
+    /// degrees and its two flags.
     /// </summary>
     public Vector2 point1;
     public Vector2 point2;
     public Vector2 point3;
     public bool absolute;
+    public float rotation;
+    public bool largeArc, sweep;
   }
 
   public class Path
@@ -102,7 +107,7 @@ public class VectorDraw
       }
 
       // A bare number where a verb is expected repeats the previous verb, starting from relative
-      // move.
+      // move; after a move it draws a line, as the numbers after a move are line points.
       string last_cmd = "m";
 
       Command cmd = new Command ();
@@ -116,7 +121,7 @@ public class VectorDraw
           // For a number token, i stays on that number so it becomes the first operand; for a
           // verb, i moves past it. Each branch then reads its operands and leaves i on the last
           // one, so the loop increment reaches the next token.
-          if ("-1234567890".IndexOf (str [0]) != -1)
+          if ("-.1234567890".IndexOf (str [0]) != -1)
               str = last_cmd;
           else
           if ("mlhvcsqtazMLHVCSQTAZ".IndexOf (str [0]) != -1)
@@ -133,10 +138,11 @@ public class VectorDraw
             cmd.type = Command.CommandType.MOVE;
             commands.Add (cmd);
 
-            // Like every float.Parse here, this uses the current culture and throws on a token
-            // that is not a number; running out of tokens throws as well.
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i].Trim());
+            // Like every float.Parse here, this reads a dot as the decimal point whatever the
+            // culture, and throws on a token that is not a number; running out of tokens throws as
+            // well.
+            cmd.point1.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point1.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "M");
           }
           else
@@ -146,16 +152,15 @@ public class VectorDraw
             cmd.type = Command.CommandType.ARC;
             commands.Add (cmd);
 
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i++].Trim());
-            // The rotation and both flags are stepped over without being stored, so point1 keeps
-            // the two radii and point3 the end point.
-            i++; // rotation
-            i++; // large arc flag
-            i++; // sweep flag
+            cmd.point1.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point1.y = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            // point1 keeps the two radii and point3 the end point.
+            cmd.rotation = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.largeArc = segments[i++].Trim() != "0";
+            cmd.sweep = segments[i++].Trim() != "0";
 
-            cmd.point3.x = float.Parse(segments[i++].Trim());
-            cmd.point3.y = float.Parse(segments[i].Trim());
+            cmd.point3.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "A");
           }
           else
@@ -165,12 +170,12 @@ public class VectorDraw
             cmd.type = Command.CommandType.CURVE;
             commands.Add (cmd);
 
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i++].Trim());
-            cmd.point2.x = float.Parse(segments[i++].Trim());
-            cmd.point2.y = float.Parse(segments[i++].Trim());
-            cmd.point3.x = float.Parse(segments[i++].Trim());
-            cmd.point3.y = float.Parse(segments[i].Trim());
+            cmd.point1.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point1.y = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point2.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point2.y = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "C");
           }
           else
@@ -180,13 +185,13 @@ public class VectorDraw
             cmd.type = Command.CommandType.CURVE;
             commands.Add (cmd);
 
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i++].Trim());
+            cmd.point1.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point1.y = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
             // A quadratic has one control point, so it is copied into point2 to fit the
             // two-control-point form used for every CURVE.
             cmd.point2 = cmd.point1;
-            cmd.point3.x = float.Parse(segments[i++].Trim());
-            cmd.point3.y = float.Parse(segments[i].Trim());
+            cmd.point3.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "Q");
           }
           else
@@ -197,13 +202,24 @@ public class VectorDraw
             cmd.type = Command.CommandType.SCURVE;
             commands.Add (cmd);
 
-            // The smooth cubic's second control point goes into point1 and its end into point3;
-            // point2 keeps its default.
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i++].Trim());
-            cmd.point3.x = float.Parse(segments[i++].Trim());
-            cmd.point3.y = float.Parse(segments[i].Trim());
+            // The smooth cubic's second control point goes into point2 and its end into point3;
+            // its first control point is worked out when it is drawn.
+            cmd.point2.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point2.y = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "S");
+          }
+          else
+          if (str == "t" || str == "T") {
+            // smooth quad bezier, whose control point is worked out when it is drawn
+            cmd = new Command ();
+            cmd.type = Command.CommandType.SQUAD;
+            commands.Add (cmd);
+
+            cmd.point3.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point3.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
+            cmd.absolute = (str == "T");
           }
           else
           if (str == "l" || str == "L") {
@@ -211,8 +227,8 @@ public class VectorDraw
             cmd.type = Command.CommandType.LINE;
             commands.Add (cmd);
 
-            cmd.point1.x = float.Parse(segments[i++].Trim());
-            cmd.point1.y = float.Parse(segments[i].Trim());
+            cmd.point1.x = float.Parse(segments[i++].Trim(), CultureInfo.InvariantCulture);
+            cmd.point1.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "L");
           }
           else
@@ -221,7 +237,7 @@ public class VectorDraw
             cmd.type = Command.CommandType.HLINE;
             commands.Add (cmd);
             // H and V take one operand, read straight into the matching coordinate of point1.
-            cmd.point1.x = float.Parse(segments[i].Trim());
+            cmd.point1.x = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "H");
           }
           else
@@ -229,7 +245,7 @@ public class VectorDraw
             cmd = new Command ();
             cmd.type = Command.CommandType.VLINE;
             commands.Add (cmd);
-            cmd.point1.y = float.Parse(segments[i].Trim());
+            cmd.point1.y = float.Parse(segments[i].Trim(), CultureInfo.InvariantCulture);
             cmd.absolute = (str == "V");
           }
           else
@@ -248,7 +264,7 @@ public class VectorDraw
             return;
           }
 
-          last_cmd = str;
+          last_cmd = str == "m" ? "l" : str == "M" ? "L" : str;
         }
       }
     }
@@ -278,8 +294,8 @@ public class VectorDraw
       XmlNode node = xmlDoc.DocumentElement;
 
       // These must be plain numbers; a unit suffix such as px makes float.Parse throw.
-      width = float.Parse(node.Attributes["width"].Value);
-      height = float.Parse(node.Attributes["height"].Value);
+      width = float.Parse(node.Attributes["width"].Value, CultureInfo.InvariantCulture);
+      height = float.Parse(node.Attributes["height"].Value, CultureInfo.InvariantCulture);
 
       foreach (XmlNode childNode in node.ChildNodes)
       {
@@ -335,8 +351,7 @@ public class VectorDraw
     if (invertVertically)
       scale.y *= -1;
 
-    // cursor is the pen position in scaled pixels; it is set only here, so it carries over from
-    // one path to the next.
+    // cursor is the pen position in scaled pixels; each path starts it at the origin.
     Vector2 cursor = Vector2.zero;
     Vector2 relative = Vector2.zero;
     Vector2 p1 = Vector2.zero;
@@ -344,6 +359,10 @@ public class VectorDraw
     Vector2 p3 = Vector2.zero;
 
     foreach (Path p in svg.paths) {
+      cursor = Vector2.zero;
+      // previousCurve tells a smooth curve whether p2 holds the last control point of the curve
+      // just drawn.
+      bool previousCurve = false;
 
       bool first_move = false;
       // first_move is never set to true, so every MOVE updates first and CLOSE draws back to the
@@ -356,6 +375,7 @@ public class VectorDraw
         {
           // The casts truncate toward zero, so 3.9 becomes 3 and -3.9 becomes -3.
           td.DrawLine ((int)cursor.x, (int)cursor.y, (int)first.x, (int)first.y);
+          cursor = first;
         }
         else
         if (cmd.type == Command.CommandType.MOVE)
@@ -408,15 +428,27 @@ public class VectorDraw
           cursor = p1;
         }
         else
-        if (cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.ARC)
+        if (cmd.type == Command.CommandType.ARC)
         {
           if (!cmd.absolute)
             relative = cursor;
 
-          // Arcs and smooth cubics are drawn through the same cubic call as plain curves, using
-          // whatever points were parsed into them.
+          p3 = vectorScaled(cmd.point3) + relative;
+          DrawArc (cursor, p3, cmd);
+          cursor = p3;
+        }
+        else
+        if (cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.SQUAD)
+        {
+          if (!cmd.absolute)
+            relative = cursor;
+
+          // Smooth curves reflect the previous curve's last control point about the cursor, or
+          // start from the cursor; a smooth quadratic's one control point serves as both.
           p1 = vectorScaled(cmd.point1) + relative;
-          p2 = vectorScaled(cmd.point2) + relative;
+          if (cmd.type != Command.CommandType.CURVE)
+            p1 = previousCurve ? cursor * 2 - p2 : cursor;
+          p2 = cmd.type == Command.CommandType.SQUAD ? p1 : vectorScaled(cmd.point2) + relative;
           p3 = vectorScaled(cmd.point3) + relative;
 
           // td receives the start, then the end, then the two control points.
@@ -424,7 +456,51 @@ public class VectorDraw
 
           cursor = p3;
         }
+        previousCurve = cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.SQUAD;
       }
+    }
+  }
+
+  /// <summary>
+  /// Draws an elliptical arc from start to end, both in scaled pixels, as short lines. The ellipse
+  /// is worked out in the SVG's own units, by the endpoint to centre conversion of the SVG
+  /// specification's implementation notes, with radii too small to reach the end scaled up. Zero
+  /// radii or equal ends give a straight line.
+  /// </summary>
+  private void DrawArc(Vector2 start, Vector2 end, Command cmd)
+  {
+    Vector2 from = new Vector2(start.x / scale.x, start.y / scale.y);
+    Vector2 to = new Vector2(end.x / scale.x, end.y / scale.y);
+    float rx = Mathf.Abs(cmd.point1.x), ry = Mathf.Abs(cmd.point1.y);
+    if (rx == 0 || ry == 0 || from == to) {
+      td.DrawLine ((int)start.x, (int)start.y, (int)end.x, (int)end.y);
+      return;
+    }
+    float cos = Mathf.Cos(cmd.rotation * Mathf.Deg2Rad), sin = Mathf.Sin(cmd.rotation * Mathf.Deg2Rad);
+    float hx = (from.x - to.x) / 2, hy = (from.y - to.y) / 2;
+    float x1 = cos * hx + sin * hy, y1 = cos * hy - sin * hx;
+    float grow = x1 * x1 / (rx * rx) + y1 * y1 / (ry * ry);
+    if (grow > 1) {
+      rx *= Mathf.Sqrt(grow);
+      ry *= Mathf.Sqrt(grow);
+    }
+    float k = Mathf.Sqrt(Mathf.Abs((rx * rx * ry * ry - rx * rx * y1 * y1 - ry * ry * x1 * x1) / (rx * rx * y1 * y1 + ry * ry * x1 * x1)));
+    if (cmd.largeArc == cmd.sweep)
+      k = -k;
+    float cx = k * rx * y1 / ry, cy = -k * ry * x1 / rx;
+    float a1 = Mathf.Atan2((y1 - cy) / ry, (x1 - cx) / rx);
+    float da = Mathf.Atan2((-y1 - cy) / ry, (-x1 - cx) / rx) - a1;
+    if (cmd.sweep && da < 0)
+      da += 2 * Mathf.PI;
+    if (!cmd.sweep && da > 0)
+      da -= 2 * Mathf.PI;
+
+    Vector2 last = start;
+    for (int n = 1; n <= 16; n++) {
+      float ex = rx * Mathf.Cos(a1 + da * n / 16) + cx, ey = ry * Mathf.Sin(a1 + da * n / 16) + cy;
+      Vector2 p = vectorScaled(new Vector2(cos * ex - sin * ey + (from.x + to.x) / 2, sin * ex + cos * ey + (from.y + to.y) / 2));
+      td.DrawLine ((int)last.x, (int)last.y, (int)p.x, (int)p.y);
+      last = p;
     }
   }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -18,6 +19,17 @@ static class TestSettings
         Environment.SetEnvironmentVariable("PLAYERPREFS", prefs);
         Environment.SetEnvironmentVariable("PRIVACY_URL", null);
         Environment.SetEnvironmentVariable("ADS", null);
+    }
+
+    /// <summary>Runs an action under a culture that writes 1.5 as 1,5.</summary>
+    public static void InCommaCulture(Action action)
+    {
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo old = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = comma;
+        try { action(); } finally { CultureInfo.CurrentCulture = old; }
     }
 }
 
@@ -60,6 +72,17 @@ public class TextureDrawTests
         td = Canvas(t => { t.DrawRect(10, 10, 20, 20); t.Fill(20, 20); });
         Assert.True(Lit(td, 20, 20) && Lit(td, 12, 28));
         Assert.False(Lit(td, 40, 40));
+
+        // A texture cleared to transparency, with no local buffer, fills too.
+        td = new TextureDraw(60, 60, false, true);
+        td.Begin();
+        td.Clear();
+        td.SetColor(Red);
+        td.DrawRect(10, 10, 20, 20);
+        td.Fill(20, 20);
+        td.End();
+        Assert.Equal(Red, td.Texture.GetPixel(20, 20));
+        Assert.Equal(0, td.Texture.GetPixel(40, 40).a);
     }
 
     [Fact]
@@ -102,15 +125,20 @@ public class VectorDrawTests
     public void ParsesEveryVerbWithRelativeAndPackedNumbers()
     {
         var path = new VectorDraw.Path();
-        path.ParsePath("M10,10l5-5H30V40C1 2 3 4 5 6S1 2 3 4q1 2 3 4A5 5 0 0 1 7 8Zm1.5.5");
-        Assert.Equal(new[] { "MOVE", "LINE", "HLINE", "VLINE", "CURVE", "SCURVE", "CURVE", "ARC", "CLOSE", "MOVE" },
+        TestSettings.InCommaCulture(() => path.ParsePath("M10,10l5-5H30V40C1 2 3 4 5 6S1 2 3 4q1 2 3 4T5 6A5 5 30 1 0 7 8Zm1.5.5 2 2 .5.5"));
+        Assert.Equal(new[] { "MOVE", "LINE", "HLINE", "VLINE", "CURVE", "SCURVE", "CURVE", "SQUAD", "ARC", "CLOSE", "MOVE", "LINE", "LINE" },
             path.commands.Select(c => c.type.ToString()));
         Assert.Equal(new Vector2(5, -5), path.commands[1].point1);
         Assert.False(path.commands[1].absolute);
         Assert.Equal(new Vector2(5, 6), path.commands[4].point3);
+        Assert.Equal(new Vector2(1, 2), path.commands[5].point2);
         Assert.Equal(new Vector2(1, 2), path.commands[6].point2);
-        Assert.Equal(new Vector2(7, 8), path.commands[7].point3);
-        Assert.Equal(new Vector2(1.5f, 0.5f), path.commands[9].point1);
+        Assert.Equal(new Vector2(5, 6), path.commands[7].point3);
+        var arc = path.commands[8];
+        Assert.Equal((new Vector2(7, 8), 30f, true, false), (arc.point3, arc.rotation, arc.largeArc, arc.sweep));
+        Assert.Equal(new Vector2(1.5f, 0.5f), path.commands[10].point1);
+        Assert.Equal(new Vector2(2, 2), path.commands[11].point1);
+        Assert.Equal(new Vector2(0.5f, 0.5f), path.commands[12].point1);
     }
 
     [Fact]
@@ -118,8 +146,13 @@ public class VectorDrawTests
     {
         var td = new TextureDraw(100, 100, true, false);
         var svg = new VectorDraw.SVG { width = 50, height = 50 };
-        svg.paths.Add(new VectorDraw.Path());
-        svg.paths[0].ParsePath("M5 5 h20 v10 L5 15 z");
+        // A rectangle; a path whose first move is relative, with a relative move after a close;
+        // a half circle; a cubic and a smooth cubic that bends the other way.
+        foreach (string d in new[] { "M5 5 h20 v10 L5 15 z", "m30 5 h10 v5 z m0 10 h10", "M10 40 A5 5 0 0 1 20 40",
+                "M30 40 C30 45 35 45 35 40 S40 35 40 40" }) {
+            svg.paths.Add(new VectorDraw.Path());
+            svg.paths[^1].ParsePath(d);
+        }
         td.Begin();
         td.Clear();
         new VectorDraw(td).DrawSvg(svg, 100);
@@ -130,6 +163,11 @@ public class VectorDrawTests
         Assert.Equal(lit, td.Texture.GetPixel(30, 30));
         Assert.Equal(lit, td.Texture.GetPixel(10, 20));
         Assert.Equal(Color.black, td.Texture.GetPixel(30, 20));
+
+        bool LitNear(int x, int y) { return Enumerable.Range(-1, 3).Any(i => Enumerable.Range(-1, 3).Any(j => td.Texture.GetPixel(x + i, y + j) == lit)); }
+        Assert.True(LitNear(70, 10) && LitNear(70, 30));
+        Assert.True(LitNear(30, 70) && LitNear(37, 73) && !LitNear(30, 90));
+        Assert.True(LitNear(65, 85) && LitNear(75, 75) && !LitNear(75, 85) && !LitNear(57, 57));
     }
 }
 
@@ -144,15 +182,16 @@ public class ShapeTests
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "test.txt"),
             "object: box\nshape:\npolygon: 4\nangle: 45\ncolor: Green\n\n" +
-            "object: arrow\nrotate: 2\nshape:\n(0, 0, 0)\n(0, 0, 0)\n(4, 0, 0)\n(4, 4, 0)\n(2, 1, 0)\n(0, 4, 0)\n(0, 0, 0)\n");
+            "object: arrow\nrotate: 2\nradius: 1.5\nshape:\n(0, 0, 0)\n(0, 0, 0)\n(4, 0, 0)\n(4, 4, 0)\n(2, 1, 0)\n(0, 4, 0)\n(0, 0, 0)");
         var shapes = new ShapeDraw();
-        shapes.LoadShapes("shapes/test");
+        TestSettings.InCommaCulture(() => shapes.LoadShapes("shapes/test"));
 
         var box = shapes.GetShapeObject("box");
         Assert.Equal(TextureDraw.Palette16.Instance.green, box.shapes[0].color);
         Assert.Equal(5, box.shapes[0].points.Length);
         var arrow = shapes.GetShapeObject("arrow").shapes[0];
         Assert.Equal(2, shapes.GetShapeObject("arrow").rotate);
+        Assert.Equal(1.5f, shapes.GetShapeObject("arrow").radius);
         Assert.Equal(6, arrow.points.Length);
 
         arrow.Triangulate();
@@ -177,6 +216,10 @@ public class ShapeTests
         ras.Begin();
         ras.DrawShapeObject(box, Vector3.zero, 0, 10, Color.white);
         Assert.Equal(6, GL.vertices.Count);
+        ras.BeginTriangles();
+        ras.DrawShapeObject(box, Vector3.zero, 0, 10, Color.white);
+        Assert.Equal(6, ras.vertices.Count);
+        Assert.Equal(6, GL.vertices.Count);
     }
 
     [Fact]
@@ -195,27 +238,35 @@ public class ShapeTests
 
 public class PixelTextTests
 {
-    static int Leftmost(int align)
+    /// <summary>The first and last lit columns of the text drawn at x 100, or -1 when nothing is lit.</summary>
+    static (int first, int last) Ink(string s, int align, float scale = 2)
     {
-        var td = new TextureDraw(120, 40, true, false);
+        var td = new TextureDraw(200, 40, true, false);
         var text = new PixelText();
         text.Init();
         td.Begin();
         td.Clear();
-        text.DrawText(td, 60, 30, "Hi 42", 2, Color.white, align);
+        text.DrawText(td, 100, 30, s, scale, Color.white, align);
         td.End();
-        for (int x = 0; x < td.width; x++)
-            for (int y = 0; y < td.height; y++)
-                if (td.Texture.GetPixel(x, y) == Color.white) return x;
-        return -1;
+        var lit = Enumerable.Range(0, td.width).Where(x => Enumerable.Range(0, td.height).Any(y => td.Texture.GetPixel(x, y) == Color.white)).ToList();
+        return lit.Count == 0 ? (-1, -1) : (lit.First(), lit.Last());
     }
 
     [Fact]
     public void DrawsTextAndAlignmentMovesIt()
     {
-        int left = Leftmost(1), centre = Leftmost(0), right = Leftmost(2);
-        Assert.Equal(60, left);
+        int left = Ink("Hi 42", 1).first, centre = Ink("Hi 42", 0).first, right = Ink("Hi 42", 2).first;
+        Assert.Equal(100, left);
         Assert.True(centre < left && right < centre);
+
+        // Large text is measured at the size it is drawn: right-aligned it ends at x, centred it
+        // straddles x.
+        Assert.InRange(Ink("42", 2, 6).last, 85, 100);
+        var (first, last) = Ink("42", 0, 6);
+        Assert.True(first < 80 && last > 110);
+
+        // Characters the font has no glyph for are drawn as spaces.
+        Assert.Equal((-1, -1), Ink("\u00e9\t\n", 0));
     }
 }
 

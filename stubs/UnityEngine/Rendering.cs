@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine's drawing and UI members that the game's scripts call. A renderer
- * is not rebuilt: textures keep their pixels (row 0 at the bottom), GL keeps the vertices issued
- * since the frame began, and the other renderers only keep what is set on them.
+ * is not rebuilt: textures keep their pixels (row 0 at the bottom, each channel held between 0 and
+ * 1 as the engine's 8-bit formats hold it), GL keeps the vertices issued since the frame began,
+ * and the other renderers only keep what is set on them.
  */
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color c)
         {
-            if (x >= 0 && y >= 0 && x < width && y < height) pixels[x + y * width] = c;
+            if (x >= 0 && y >= 0 && x < width && y < height) pixels[x + y * width] = Stored(c);
         }
 
         public Color GetPixel(int x, int y)
@@ -38,7 +39,8 @@ namespace UnityEngine
             return pixels[x + y * width];
         }
 
-        public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, pixels.Length); }
+        public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Stored(colors[i]); }
+        static Color Stored(Color c) { return new Color(Mathf.Clamp(c.r, 0, 1), Mathf.Clamp(c.g, 0, 1), Mathf.Clamp(c.b, 0, 1), Mathf.Clamp(c.a, 0, 1)); }
         public void Apply(bool updateMipmaps = true) { }
     }
 
