@@ -109,8 +109,8 @@ public class PixelText2 {
 
 	public int DrawChar(TextureDraw td,  float x,  float y,  char c,  float size,  Color clr, bool extentsOnly=false, Rasterizer ras=null) {
 		// A character the font has no glyph for is drawn as a space.
-		int g = ((int)c)-32;
-		int[] ac = (g >= 0 && g < asteroids_font.Length ? asteroids_font[g].points : null) ?? asteroids_font[0].points;
+		int glyph = ((int)c)-32;
+		int[] ac = (glyph >= 0 && glyph < asteroids_font.Length ? asteroids_font[glyph].points : null) ?? asteroids_font[0].points;
 		int up=1;
 		float minOffset=x;
 
