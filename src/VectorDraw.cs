@@ -497,7 +497,8 @@ public class VectorDraw
 
     Vector2 last = start;
     for (int n = 1; n <= 16; n++) {
-      float ex = rx * Mathf.Cos(a1 + da * n / 16) + cx, ey = ry * Mathf.Sin(a1 + da * n / 16) + cy;
+      float a = a1 + da * n / 16;
+      float ex = rx * Mathf.Cos(a) + cx, ey = ry * Mathf.Sin(a) + cy;
       Vector2 p = vectorScaled(new Vector2(cos * ex - sin * ey + (from.x + to.x) / 2, sin * ex + cos * ey + (from.y + to.y) / 2));
       td.DrawLine ((int)last.x, (int)last.y, (int)p.x, (int)p.y);
       last = p;
