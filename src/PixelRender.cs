@@ -80,7 +80,7 @@ public class PixelRender : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        PixelText2.Instance.Init();
+        PixelText.Instance.Init();
         instance = this;
 
         gw = GameObject.Find("GridWars").GetComponent<GridWars>();
@@ -250,7 +250,7 @@ public class PixelRender : MonoBehaviour
             GridWars.nmeT nmeT = GridWars.nmeT_list[nmeTIndex];
             if (!nmeT.remove)
             {
-                PixelText2.Instance.DrawText(null, (int)nmeT.x, (int)nmeT.y, nmeT.text, 2, nmeT.color, 0, ras);
+                PixelText.Instance.DrawText(null, (int)nmeT.x, (int)nmeT.y, nmeT.text, 2, nmeT.color, 0, ras);
             }
         }
     }
