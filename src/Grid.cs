@@ -33,13 +33,13 @@ public class GridPoint {
 		// the point 8.99 times speedScale.
 		float	speedScale = Grid.Instance.speedScale;
 		// update the forces
-		if (System.Math.Abs(xx - (float)x) > 2) {
+		if (System.Math.Abs(xx - x) > 2) {
 			dx += System.Math.Sign(xx - x);
 		}
-		if (System.Math.Abs(yy - (float)y) > 2) {
+		if (System.Math.Abs(yy - y) > 2) {
 			dy += System.Math.Sign(yy - y);
 		}
-		if (System.Math.Abs((float)ox - x) > 1) {
+		if (System.Math.Abs(ox - x) > 1) {
 			x += System.Math.Sign(ox - x) * speedScale;
 			dx += System.Math.Sign(ox - x) / 2;
 		} else {
@@ -264,9 +264,9 @@ public class Grid {
 			lr.material = new Material (Shader.Find ("Sprites/Default"));
 			lr.SetColors(Color.black, Color.black);
 			lr.SetPosition(0, new Vector3(-b, -b, -9));
-			lr.SetPosition(1, new Vector3((float)PLAYFIELDW + b, -b, -9));
-			lr.SetPosition(2, new Vector3((float)PLAYFIELDW + b, (float)PLAYFIELDH + b, -9));
-			lr.SetPosition(3, new Vector3(-b, (float)PLAYFIELDH + b, -9));
+			lr.SetPosition(1, new Vector3(PLAYFIELDW + b, -b, -9));
+			lr.SetPosition(2, new Vector3(PLAYFIELDW + b, PLAYFIELDH + b, -9));
+			lr.SetPosition(3, new Vector3(-b, PLAYFIELDH + b, -9));
 			lr.SetPosition(4, new Vector3(-b, -b, -9));
 			renderers.Add (lr);
 
@@ -282,9 +282,9 @@ public class Grid {
 			lr.material = new Material (Shader.Find ("Sprites/Default"));
 			lr.SetColors(new Color(0, 0, 0, 0.25f), new Color(0, 0, 0, 0.25f));
 			lr.SetPosition(0, new Vector3(-sb, -sb, 5));
-			lr.SetPosition(1, new Vector3((float)PLAYFIELDW + sb, -sb, 5));
-			lr.SetPosition(2, new Vector3((float)PLAYFIELDW + sb, (float)PLAYFIELDH + sb, 5));
-			lr.SetPosition(3, new Vector3(-sb, (float)PLAYFIELDH + sb, 5));
+			lr.SetPosition(1, new Vector3(PLAYFIELDW + sb, -sb, 5));
+			lr.SetPosition(2, new Vector3(PLAYFIELDW + sb, PLAYFIELDH + sb, 5));
+			lr.SetPosition(3, new Vector3(-sb, PLAYFIELDH + sb, 5));
 			lr.SetPosition(4, new Vector3(-sb, -sb, 5));
 			renderers.Add (lr);
 		}

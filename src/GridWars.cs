@@ -1798,9 +1798,9 @@ public class GridWars : MonoBehaviour
             if (!attached) {
                 foreach (var s in le_list) {
                     if (s == this) continue;
-                    dist = (float)x - (float)s.x;
-                    float dist2 = (float)y - s.y;
-                    float dsqr = (float)(dist * dist + dist2 * dist2);
+                    dist = x - s.x;
+                    float dist2 = y - s.y;
+                    float dsqr = (dist * dist + dist2 * dist2);
 
                     if (dsqr < 32 * 32 && !s.attached) {
                         attached = true;
@@ -1881,8 +1881,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 5 * 5 + s.sz * 5) {
@@ -1906,8 +1906,8 @@ public class GridWars : MonoBehaviour
                 if (le2 == null) break;
                 le2.resist = true;
                 Toward(s.x, s.y, 100 + s.sz * 10);
-                float x1 = (float)x - (float)s.x;
-                float y1 = (float)y - (float)s.y;
+                float x1 = x - s.x;
+                float y1 = y - s.y;
 
                 if (x1 * x1 + y1 * y1 < 144 + 4 * s.sz * s.sz) {
                     if (le2.Spin(Cos(s.r * 2) * 16, Sin(s.r * 2) * 16)) {
@@ -1929,8 +1929,8 @@ public class GridWars : MonoBehaviour
 
         private void TowardPartner(float xx, float yy)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy > 150) {
                 dx += x1 / xy * 32;
@@ -1943,8 +1943,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, float range)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range) {
                 dx += x1 / xy;
@@ -2080,8 +2080,8 @@ public class GridWars : MonoBehaviour
 
             foreach (var s in nme_list) {
                 if (s == this) continue;
-                vx = (float)s.x - (float)x;
-                vy = (float)s.y - (float)y;
+                vx = s.x - x;
+                vy = s.y - y;
 
                 if (vx * vx + vy * vy < 1476) {
                     dx -= Sgn(vx);
@@ -2094,10 +2094,10 @@ public class GridWars : MonoBehaviour
                 dy = dy / rx * speed_nme;
             }
 
-            vx = (float)x - px;
-            vy = (float)y - py;
+            vx = x - px;
+            vy = y - py;
 
-            if ((float)vx * (float)vx + (float)vy * (float)vy < 24f * 24f) {
+            if (vx * vx + vy * vy < 24f * 24f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -2107,8 +2107,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 8) {
@@ -2127,8 +2127,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, int range)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range) {
                 dx += x1 / xy;
@@ -2138,16 +2138,16 @@ public class GridWars : MonoBehaviour
 
         public void RunAway(float x1, float y1, float x2, float y2)
         {
-            float x = ((float)x1 - (float)this.x) - (x1 - x2) * 4;
-            float y = ((float)y1 - (float)this.y) - (y1 - y2) * 4;
+            float x = (x1 - this.x) - (x1 - x2) * 4;
+            float y = (y1 - this.y) - (y1 - y2) * 4;
             float x3 = x1 - x2;
             float y3 = y1 - y2;
             float r = Sqr(x * x + y * y) + 0.001f;
             float r2 = Sqr(x3 * x3 + y3 * y3) + 0.001f;
 
             if (r < 100) {
-                x = (float)-x / r * 30;
-                y = (float)-y / r * 30;
+                x = -x / r * 30;
+                y = -y / r * 30;
                 x += x3 / r2 * 30;
                 y += y3 / r2 * 30;
                 dx += x;
@@ -2244,8 +2244,8 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme1_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 800) {
                     dx -= Sgn(x1);
@@ -2258,10 +2258,10 @@ public class GridWars : MonoBehaviour
                 dy = dy / rr * speed_nme1;
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 24f * 24f) {
+            if (x1 * x1 + y1 * y1 < 24f * 24f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -2271,8 +2271,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 8) {
@@ -2379,8 +2379,8 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme2_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 1300) {
                     dx -= Sgn(x1);
@@ -2393,10 +2393,10 @@ public class GridWars : MonoBehaviour
                 dy = dy / rr * speed_nme2;
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 24f * 24f) {
+            if (x1 * x1 + y1 * y1 < 24f * 24f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -2406,8 +2406,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 8) {
@@ -2426,8 +2426,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, int range)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range) {
                 dx += x1 / xy / 2;
@@ -2535,8 +2535,8 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme3_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 1300 - sz * 20) {
                     dx -= Sgn(x1);
@@ -2549,10 +2549,10 @@ public class GridWars : MonoBehaviour
                 dy = dy / rr * (speed_nme3 - (float)sz / 4);
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < ((12 - sz) * (12 - sz)) + 12f * 12f) {
+            if (x1 * x1 + y1 * y1 < ((12 - sz) * (12 - sz)) + 12f * 12f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -2562,8 +2562,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 8) {
@@ -2582,8 +2582,8 @@ public class GridWars : MonoBehaviour
 
         void Away(float xx, float yy, float range1)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range1) {
                 dx -= x1 / xy * 2.5f;
@@ -2593,8 +2593,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, float range1)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range1) {
                 dx += x1 / xy * 2.5f;
@@ -2710,24 +2710,24 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme4_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 976) {
                     dx -= Sgn(x1);
                     dy -= Sgn(y1);
                 }
             }
-            float rr = (float)Sqr(dx * dx + dy * dy);
+            float rr = Sqr(dx * dx + dy * dy);
             if (rr > speed_nme4 + mean) {
                 dx = dx / rr * (speed_nme4 + mean);
                 dy = dy / rr * (speed_nme4 + mean);
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 288f) {
+            if (x1 * x1 + y1 * y1 < 288f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -2737,8 +2737,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 6) {
@@ -2757,8 +2757,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, int range1)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range1) {
                 dx += x1 / xy * 4;
@@ -2829,8 +2829,8 @@ public class GridWars : MonoBehaviour
             if (sndindex > 7) sndindex = 0;
             source.x = x;
             source.y = y;
-            source.gcenterx = (float)x;
-            source.gcentery = (float)y;
+            source.gcenterx = x;
+            source.gcentery = y;
             source.sz = size;
             source.absorbcount = 0;
             source.active = false;
@@ -2881,17 +2881,17 @@ public class GridWars : MonoBehaviour
                 y += dy;
             }
 
-            gcenterx = (float)x + Sin(r * 3) * sz / 2.5f;
-            gcentery = (float)y + Cos(r * 3) * sz / 2.5f;
+            gcenterx = x + Sin(r * 3) * sz / 2.5f;
+            gcentery = y + Cos(r * 3) * sz / 2.5f;
 
             if (active)
                 Grid.Instance.Pull(x, y, 5 + (int)(sz / 2), 4);
 
             DoubleSun();
-            float x1 = (float)x - (float)px;
-            float y1 = (float)y - (float)py;
+            float x1 = x - px;
+            float y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < (12 + sz / 2) * (12 + sz / 2) + 12 * 12) {
+            if (x1 * x1 + y1 * y1 < (12 + sz / 2) * (12 + sz / 2) + 12 * 12) {
                 if (KillPlayer()) Remove();
                 if (active && r % 60 == 0) {
                     for (int i1 = 0; i1 <= 7; i1++)
@@ -2905,8 +2905,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s == this) continue;
-                float vx = (float)s.x - (float)x;
-                float vy = (float)s.y - (float)y;
+                float vx = s.x - x;
+                float vy = s.y - y;
 
                 float oldp = (s.sz - sz) / 8;
                 if (oldp < 1) oldp = 1;
@@ -2916,12 +2916,12 @@ public class GridWars : MonoBehaviour
                 float dr;
                 dr = Sqr(vx * vx + vy * vy) + 0.001f;
                 if (dr < s.sz * 2 + sz * 2 + 64) {
-                    vx = (float)vx / dr * p;
-                    vy = (float)vy / dr * p;
+                    vx = vx / dr * p;
+                    vy = vy / dr * p;
 
                     if (dr < s.sz + sz) {
-                        vx = (float)-vx - vy / 4;										// Move perpendicular to the other sun.
-                        vy = (float)-vy - vx / 4;
+                        vx = -vx - vy / 4;										// Move perpendicular to the other sun.
+                        vy = -vy - vx / 4;
                     }
                     dx += vx;
                     dy += vy;
@@ -3072,7 +3072,7 @@ public class GridWars : MonoBehaviour
                 source.head = null;
                 source.rot = source.r;
                 source.rotdir = Rand(0, 1);
-                dx = (float)Rnd(0.5f, 2);
+                dx = Rnd(0.5f, 2);
 
                 source.dx = Cos(source.rot) * dx;
                 source.dy = Sin(source.rot) * dx;
@@ -3114,8 +3114,8 @@ public class GridWars : MonoBehaviour
 
             float x1, y1, r, rm;
             if (head != null) {
-                x1 = (float)head.x - (float)x;
-                y1 = (float)head.y - (float)y;
+                x1 = head.x - x;
+                y1 = head.y - y;
                 r = Sqr(x1 * x1 + y1 * y1);
 
                 var vt = new Vector3(x1, y1);
@@ -3142,7 +3142,7 @@ public class GridWars : MonoBehaviour
 
             if (ishead) BlackHole();
 
-            rm = (float)Sqr(dx * dx + dy * dy);
+            rm = Sqr(dx * dx + dy * dy);
 
             if (rm > speed_nme6) {
                 dx = dx / rm * speed_nme6;
@@ -3171,9 +3171,9 @@ public class GridWars : MonoBehaviour
                 rot += 90;
             }
 
-            x1 = (float)x - (float)px;
-            y1 = (float)y - (float)py;
-            r = (float)x1 * (float)x1 + (float)y1 * (float)y1;
+            x1 = x - px;
+            y1 = y - py;
+            r = x1 * x1 + y1 * y1;
 
             if (r < 24f * 24f) {
                 killer = true;
@@ -3186,8 +3186,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 5) {
@@ -3336,8 +3336,8 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme7_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 1476) {
                     dx -= Sgn(x1);
@@ -3350,10 +3350,10 @@ public class GridWars : MonoBehaviour
                 dy = dy / rx * speed_nme7;
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 24f * 24f) {
+            if (x1 * x1 + y1 * y1 < 24f * 24f) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -3363,8 +3363,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 8) {
@@ -3408,8 +3408,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, int range)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range) {
                 dx += x1 / xy;
@@ -3419,16 +3419,16 @@ public class GridWars : MonoBehaviour
 
         public void RunAway(float x1, float y1, float x2, float y2)
         {
-            float x = ((float)x1 - (float)this.x) - (x1 - x2) * 4;
-            float y = ((float)y1 - (float)this.y) - (y1 - y2) * 4;
+            float x = (x1 - this.x) - (x1 - x2) * 4;
+            float y = (y1 - this.y) - (y1 - y2) * 4;
             float x3 = x1 - x2;
             float y3 = y1 - y2;
             float r = Sqr(x * x + y * y) + 0.001f;
             float r2 = Sqr(x3 * x3 + y3 * y3) + 0.001f;
 
             if (r < 100) {
-                x = (float)-x / r * 30;
-                y = (float)-y / r * 30;
+                x = -x / r * 30;
+                y = -y / r * 30;
                 x += x3 / r2 * 30;
                 y += y3 / r2 * 30;
                 dx += x;
@@ -3547,8 +3547,8 @@ public class GridWars : MonoBehaviour
             float x1, y1;
             foreach (var s in nme8_list) {
                 if (s == this) continue;
-                x1 = (float)s.x - (float)x;
-                y1 = (float)s.y - (float)y;
+                x1 = s.x - x;
+                y1 = s.y - y;
 
                 if (x1 * x1 + y1 * y1 < 512) {
                     dx -= Sgn(x1) / 8;
@@ -3556,16 +3556,16 @@ public class GridWars : MonoBehaviour
                 }
             }
 
-            float rx = (float)Sqr(dx * dx + dy * dy);
+            float rx = Sqr(dx * dx + dy * dy);
             if (rx > speed_nme8) {
                 dx = dx / rx * speed_nme8;
                 dy = dy / rx * speed_nme8;
             }
 
-            x1 = (float)x - px;
-            y1 = (float)y - py;
+            x1 = x - px;
+            y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < radius*radius + radius*radius) {
+            if (x1 * x1 + y1 * y1 < radius*radius + radius*radius) {
                 killer = true;
                 if (KillPlayer()) Remove();
             }
@@ -3575,8 +3575,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
                     float r = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
                     if (r < 75 + s.sz * 5) {
@@ -3595,8 +3595,8 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, float range1)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range1) {
                 dx += x1 / xy * 2;
@@ -3658,10 +3658,10 @@ public class GridWars : MonoBehaviour
 
         public override void Update()
         {
-            float x1 = (float)x - (float)px;
-            float y1 = (float)y - (float)py;
+            float x1 = x - px;
+            float y1 = y - py;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 656f) {
+            if (x1 * x1 + y1 * y1 < 656f) {
                 PowerUp();
                 die = true;
                 Remove();
@@ -3704,9 +3704,9 @@ public class GridWars : MonoBehaviour
                     foreach (var p in pu_list) {
                         if (p == this || p.kind <= 1) continue;
 
-                        x1 = (float)p.x - (float)x;
-                        y1 = (float)p.y - (float)y;
-                        float r = (float)x1 * (float)x1 + (float)y1 * (float)y1;
+                        x1 = p.x - x;
+                        y1 = p.y - y;
+                        float r = x1 * x1 + y1 * y1;
 
                         if (life > 300) // Make them closer together.
                         {
@@ -3751,8 +3751,8 @@ public class GridWars : MonoBehaviour
         {
             foreach (var s in nme5_list) {
                 if (s.active) {
-                    float x1 = (float)s.x - (float)x;
-                    float y1 = (float)s.y - (float)y;
+                    float x1 = s.x - x;
+                    float y1 = s.y - y;
 
                     float a = Sqr(x1 * x1 + y1 * y1) + 0.001f;
 
@@ -3773,8 +3773,8 @@ public class GridWars : MonoBehaviour
         //Basic functions for smooth acceleration and movement
         void Toward(float xx, float yy, float range)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
             float xy = Sqr(x1 * x1 + y1 * y1) + 0.001f;
             if (xy < range) {
                 dx += x1 / xy;
@@ -4010,13 +4010,13 @@ public class GridWars : MonoBehaviour
 
         void Toward(float xx, float yy, float range, float di)
         {
-            float x1 = (float)xx - (float)x;
-            float y1 = (float)yy - (float)y;
+            float x1 = xx - x;
+            float y1 = yy - y;
 
-            if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < range * range &&
-                    (float)x1 * (float)x1 + (float)y1 * (float)y1 > 32f * 32f) {
-                x1 = (float)-Sgn(x1) / (26f - di);
-                y1 = (float)-Sgn(y1) / (26f - di);
+            if (x1 * x1 + y1 * y1 < range * range &&
+                    x1 * x1 + y1 * y1 > 32f * 32f) {
+                x1 = -Sgn(x1) / (26f - di);
+                y1 = -Sgn(y1) / (26f - di);
                 dx += x1;
                 dy += y1;
             }
@@ -4028,9 +4028,9 @@ public class GridWars : MonoBehaviour
             float y1;
 
             if (enemyShot != null) {
-                x1 = (float)x - (float)px;
-                y1 = (float)y - (float)py;
-                if ((float)x1 * (float)x1 + (float)y1 * (float)y1 < 260f) {
+                x1 = x - px;
+                y1 = y - py;
+                if (x1 * x1 + y1 * y1 < 260f) {
                     enemyShot.killer = true;
                     KillPlayer();
                     return false;
@@ -4039,18 +4039,18 @@ public class GridWars : MonoBehaviour
             }
 
             foreach (var s in nme5_list) {
-                float x5 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x5 * (float)x5 + (float)y1 * (float)y1 < (float)(12 + s.sz / 2) * (float)(12 + s.sz / 2)) {
+                float x5 = x - s.x;
+                y1 = y - s.y;
+                if (x5 * x5 + y1 * y1 < (12 + s.sz / 2) * (12 + s.sz / 2)) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme_list) {
-                float x6 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x6 * (float)x6 + (float)y1 * (float)y1 < 260f) {
+                float x6 = x - s.x;
+                y1 = y - s.y;
+                if (x6 * x6 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
@@ -4058,82 +4058,82 @@ public class GridWars : MonoBehaviour
             }
 
             foreach (var s in nme1_list) {
-                float x7 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x7 * (float)x7 + (float)y1 * (float)y1 < 260f) {
+                float x7 = x - s.x;
+                y1 = y - s.y;
+                if (x7 * x7 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme2_list) {
-                float x8 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x8 * (float)x8 + (float)y1 * (float)y1 < 333f) {
+                float x8 = x - s.x;
+                y1 = y - s.y;
+                if (x8 * x8 + y1 * y1 < 333f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme3_list) {
-                float x9 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x9 * (float)x9 + (float)y1 * (float)y1 < 265 - s.sz * 3) {
+                float x9 = x - s.x;
+                y1 = y - s.y;
+                if (x9 * x9 + y1 * y1 < 265 - s.sz * 3) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme4_list) {
-                float x10 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x10 * (float)x10 + (float)y1 * (float)y1 < 148f) {
+                float x10 = x - s.x;
+                y1 = y - s.y;
+                if (x10 * x10 + y1 * y1 < 148f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in le_list) {
-                float x11 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x11 * (float)x11 + (float)y1 * (float)y1 < 148f) {
+                float x11 = x - s.x;
+                y1 = y - s.y;
+                if (x11 * x11 + y1 * y1 < 148f) {
                     s.Kill(true, -dx * 5, -dy * 5);
                     return true;
                 }
             }
 
             foreach (var s in ge_list) {
-                float x12 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x12 * (float)x12 + (float)y1 * (float)y1 < 144f + (float)s.sz) {
+                float x12 = x - s.x;
+                y1 = y - s.y;
+                if (x12 * x12 + y1 * y1 < 144f + s.sz) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme6_list) {
-                float x13 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x13 * (float)x13 + (float)y1 * (float)y1 < 81 + s.sz) {
+                float x13 = x - s.x;
+                y1 = y - s.y;
+                if (x13 * x13 + y1 * y1 < 81 + s.sz) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme7_list) {
-                float x14 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                if ((float)x14 * (float)x14 + (float)y1 * (float)y1 < 260f) {
+                float x14 = x - s.x;
+                y1 = y - s.y;
+                if (x14 * x14 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme8_list) {
-                float x15 = (float)x - (float)s.x;
-                y1 = (float)y - (float)s.y;
-                var d = (float)x15 * (float)x15 + (float)y1 * (float)y1;
-                var c = ((float)s.radius - 2);
+                float x15 = x - s.x;
+                y1 = y - s.y;
+                var d = x15 * x15 + y1 * y1;
+                var c = (s.radius - 2);
                 if (d < c*c + 4) {
                     s.Kill();
                     return true;
@@ -4363,18 +4363,18 @@ public class GridWars : MonoBehaviour
 
                     if (jdfx != 0 || jdfy != 0) {
                         len = Sqr(jdfx * jdfx + jdfy * jdfy);
-                        jdfx = (float)jdfx / len;
-                        jdfy = (float)jdfy / len;
+                        jdfx = jdfx / len;
+                        jdfy = jdfy / len;
 
                         if (numshots == 1) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
 
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
                         if (numshots == 2) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, 12, ref xdir, ref ydir);
                             shot.Create(px + 25 * xdir, py + 25 * ydir, xdir, ydir, shotspeed * 2);
                             xdir = jdfx * shotspeed * 2;
@@ -4383,8 +4383,8 @@ public class GridWars : MonoBehaviour
                             shot.Create(px + 25 * xdir, py + 25 * ydir, xdir, ydir, shotspeed * 2);
                         }
                         if (numshots == 3) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, +3, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                             xdir = jdfx * shotspeed * (2.05f);
@@ -4405,8 +4405,8 @@ public class GridWars : MonoBehaviour
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
                         if (numshots == 4) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, -2, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                             xdir = jdfx * shotspeed * (2 + 0.25f);
@@ -4418,18 +4418,18 @@ public class GridWars : MonoBehaviour
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
                         if (shot_back > 0) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, -180, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
                         if (shot_side > 0) {
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, 90, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
-                            xdir = (float)jdfx * shotspeed * 2;
-                            ydir = (float)jdfy * shotspeed * 2;
+                            xdir = jdfx * shotspeed * 2;
+                            ydir = jdfy * shotspeed * 2;
                             TFormR(0, 0, -90, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
@@ -4439,14 +4439,14 @@ public class GridWars : MonoBehaviour
                     shottimer = 4 + numshots / 2;
 
                     if (jdfx != 0 || jdfy != 0) {
-                        len = (float)Sqr(jdfx * jdfx + jdfy * jdfy);
-                        jdfx = (float)jdfx / len;
-                        jdfy = (float)jdfy / len;
+                        len = Sqr(jdfx * jdfx + jdfy * jdfy);
+                        jdfx = jdfx / len;
+                        jdfy = jdfy / len;
 
                         int k = -1;
                         if (numshots % 2 == 1) {					// Odd
-                            xdir = (float)jdfx * shotspeed * 3.2f;
-                            ydir = (float)jdfy * shotspeed * 3.2f;
+                            xdir = jdfx * shotspeed * 3.2f;
+                            ydir = jdfy * shotspeed * 3.2f;
                             TFormR(0, 0, 0, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * 3.2f);
                         }
@@ -4455,12 +4455,12 @@ public class GridWars : MonoBehaviour
                                 k = 2;
                             else
                                 k = 4;
-                            xdir = (float)jdfx * shotspeed * (3.15f);
-                            ydir = (float)jdfy * shotspeed * (3.15f);
+                            xdir = jdfx * shotspeed * (3.15f);
+                            ydir = jdfy * shotspeed * (3.15f);
                             TFormR(0, 0, k, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3.15f));
-                            xdir = (float)jdfx * shotspeed * (3.15f);
-                            ydir = (float)jdfy * shotspeed * (3.15f);
+                            xdir = jdfx * shotspeed * (3.15f);
+                            ydir = jdfy * shotspeed * (3.15f);
                             TFormR(0, 0, -k, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3.15f));
                         }
@@ -4470,29 +4470,29 @@ public class GridWars : MonoBehaviour
                                 k = 5;
                             else
                                 k = 5;
-                            xdir = (float)jdfx * shotspeed * (3.1f);
-                            ydir = (float)jdfy * shotspeed * (3.1f);
+                            xdir = jdfx * shotspeed * (3.1f);
+                            ydir = jdfy * shotspeed * (3.1f);
                             TFormR(0, 0, k, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3.1f));
-                            xdir = (float)jdfx * shotspeed * (3.1f);
-                            ydir = (float)jdfy * shotspeed * (3.1f);
+                            xdir = jdfx * shotspeed * (3.1f);
+                            ydir = jdfy * shotspeed * (3.1f);
                             TFormR(0, 0, -k, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3.1f));
                         }
 
                         if (shot_back > 0) {
-                            xdir = (float)jdfx * shotspeed * (3);
-                            ydir = (float)jdfy * shotspeed * (3);
+                            xdir = jdfx * shotspeed * (3);
+                            ydir = jdfy * shotspeed * (3);
                             TFormR(0, 0, -180, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3));
                         }
                         if (shot_side > 0) {					// Slower side shots
-                            xdir = (float)jdfx * shotspeed * (3);
-                            ydir = (float)jdfy * shotspeed * (3);
+                            xdir = jdfx * shotspeed * (3);
+                            ydir = jdfy * shotspeed * (3);
                             TFormR(0, 0, 90, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3));
-                            xdir = (float)jdfx * shotspeed * (3);
-                            ydir = (float)jdfy * shotspeed * (3);
+                            xdir = jdfx * shotspeed * (3);
+                            ydir = jdfy * shotspeed * (3);
                             TFormR(0, 0, -90, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3));
                         }
@@ -4506,12 +4506,12 @@ public class GridWars : MonoBehaviour
         private void BlackHole()
         {
             foreach (var s in nme5_list) {
-                float x = (float)s.x - (float)px;
-                float y = (float)s.y - (float)py;
+                float x = s.x - px;
+                float y = s.y - py;
                 float r = Sqr(x * x + y * y);
                 if (r < s.sz * 10) {
-                    x = (float)x / r / 6 / 5 * s.sz;
-                    y = (float)y / r / 6 / 5 * s.sz;
+                    x = x / r / 6 / 5 * s.sz;
+                    y = y / r / 6 / 5 * s.sz;
                     px += x;
                     py += y;
                 }

@@ -71,7 +71,7 @@ public class Particle
                 clr=Color.white;
             if ((r>1)||(g>1)||(b>1))
             {
-                clr = new Color((float)r/255, (float)g/255, (float)b/255, a);
+                clr = new Color(r/255, g/255, b/255, a);
             }
             else
             {   // RTB style 0-1 colors
@@ -132,7 +132,7 @@ public class Particle
 
             dx *= Particles.Instance.particledecay;
             dy *= Particles.Instance.particledecay;
-            active -= (float)(1*speedScale);
+            active -= 1*speedScale;
             if (active * speedScale < 20)
             {
                 if (active * speedScale < 10)
@@ -192,7 +192,7 @@ public class Particle
 
             dx *= Particles.Instance.particledecay;
             dy *= Particles.Instance.particledecay;
-            active -= (float)(1*speedScale);
+            active -= 1*speedScale;
             if (active < 20)
             {
                 if (active < 10)

@@ -180,7 +180,7 @@ RectTransform rt=this.transform as RectTransform;
 
         if (buttonText != "")
         {
-                pt.DrawText(td,halign,td.height/2+4,buttonText, (scale - 0.5f), Color.white, (int)align);
+                pt.DrawText(td,halign,td.height/2+4,buttonText, (scale - 0.5f), Color.white, align);
         }
 
         td.End();

@@ -112,7 +112,7 @@ public class PixelText {
 
 	public int DrawChar(TextureDraw td,  float x,  float y,  char c,  float size,  Color clr, bool extentsOnly=false, Rasterizer ras=null) {
 		// A character the font has no glyph for is drawn as a space.
-		int glyph = ((int)c)-32;
+		int glyph = c-32;
 		int[] ac = (glyph >= 0 && glyph < asteroids_font.Length ? asteroids_font[glyph].points : null) ?? asteroids_font[0].points;
 		int up=1;
 		float minOffset=x;

@@ -685,7 +685,7 @@ public class TextureDraw {
                 return colors[(int)n];            
             }
             catch (Exception) {
-                return colors[(int)1];            
+                return colors[1];            
             }
         }
 
