@@ -596,7 +596,7 @@ public class GridWars : MonoBehaviour
         nme8_born_snd
     }
 
-    static void PlaySound2(SoundFx src, float freq = 1.0f, float pan = 1.0f, float vol = 1.0f)
+    static void PlaySound(SoundFx src, float freq = 1.0f, float pan = 1.0f, float vol = 1.0f)
     {
         if (!enableSounds) return;
 
@@ -1061,7 +1061,7 @@ public class GridWars : MonoBehaviour
         return (int)diff;
     }
 
-    static bool LineCollide2(float x1, float y1, float x2, float y2, float px, float py, int r)
+    static bool LineCollide(float x1, float y1, float x2, float y2, float px, float py, int r)
     {
         float xDelta = x2 - x1;
         float yDelta = y2 - y1;
@@ -1071,8 +1071,7 @@ public class GridWars : MonoBehaviour
         if (u < 0) u = 0;
         if (u > 1) u = 1;
 
-        var num1 = Vector3.Distance(new Vector3(px, py), new Vector3((1 - u) * x1 + u * x2, (1 - u) * y1 + u * y2));
-        return num1 <= r;
+        return Vector3.Distance(new Vector3(px, py), new Vector3((1 - u) * x1 + u * x2, (1 - u) * y1 + u * y2)) <= r;
     }
 
     static void SafeXY(ref float x, ref float y, float plx, float ply, int range, int close = 0)
@@ -1258,7 +1257,7 @@ public class GridWars : MonoBehaviour
         pe.dir = Vector3.zero;
         if(pe.trail)
             pe.trail.Clear();
-        PlaySound2(SoundFx.player_hit_snd);
+        PlaySound(SoundFx.player_hit_snd);
         for (int a = 0; a <= 255; a++)
             part.Create(px, py, 0, pe.color.r * 255, pe.color.g * 255, pe.color.b * 255, 0, 1);
         gridpoint.Pull(px, py, 32, 64);
@@ -1623,7 +1622,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.ge_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.ge_born_snd, 1, snd, vol);
 
             ge source = (ge)CreateFromPool<ge>();
             source.x = x;
@@ -1719,7 +1718,7 @@ public class GridWars : MonoBehaviour
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
 
-                PlaySound2(SoundFx.ge_killed_snd, 1, snd, vol);
+                PlaySound(SoundFx.ge_killed_snd, 1, snd, vol);
                 gridpoint.Push(x, y, 4, 1);
                 if (points) score.IncScore(x, y, 200);
                 Remove();
@@ -1729,7 +1728,7 @@ public class GridWars : MonoBehaviour
             float speed = 1 + sz / 64;
             float snd2 = (x - px) / PLAYFIELDW;
             float vol2 = (1 - Abs(snd2) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.ge_hit_snd, speed, snd2, vol2);
+            PlaySound(SoundFx.ge_hit_snd, speed, snd2, vol2);
             if (points) score.IncScore(x, y, 1, false);
         }
     }
@@ -1757,7 +1756,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.le_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.le_born_snd, 1, snd, vol);
 
             le source = (le)CreateFromPool<le>();
             source.x = x;
@@ -1852,7 +1851,7 @@ public class GridWars : MonoBehaviour
             float dsz = x1 * x1 + y1 * y1;
 
             if (!check && attached && le2 != null) {
-                if (LineCollide2(x, y, le2.x, le2.y, px, py, 12)) {
+                if (LineCollide(x, y, le2.x, le2.y, px, py, 12)) {
                     killer = true;
                     le2.killer = true;
                     if (KillPlayer()) Remove();
@@ -1992,16 +1991,16 @@ public class GridWars : MonoBehaviour
                 }
 
                 float snd = (x - px) / PLAYFIELDW;
-                float vol1 = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.le_hit_snd, 1.1f, snd, vol1);
+                float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
+                PlaySound(SoundFx.le_hit_snd, 1.1f, snd, vol);
             } else {
                 if (points) score.IncScore(x, y, 150);
 
                 gridpoint.Shockwave(x, y);
 
                 float snd = (x - px) / PLAYFIELDW;
-                float vol1 = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.ge_hit_snd, 1.1f, snd, vol1);
+                float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
+                PlaySound(SoundFx.ge_hit_snd, 1.1f, snd, vol);
 
                 for (int a = 0; a <= 31; a++) {
                     part.Create(x, y, 8, color.r * 255, color.g * 255, color.b * 255, 0, 1);
@@ -2024,7 +2023,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme_born_snd, 1, snd, vol);
 
             nme source = (nme)CreateFromPool<nme>(2);
             source.x = x;
@@ -2166,7 +2165,7 @@ public class GridWars : MonoBehaviour
                 score.IncScore(x, y, 100);
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 1.1f, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 1.1f, snd, vol);
             }
             for (int a = 0; a <= 15; a++) {
                 part.Create(x, y, 6, color.r * 255, color.g * 255, color.b * 255, 0, 1);
@@ -2189,7 +2188,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme1_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme1_born_snd, 1, snd, vol);
 
             nme1 source = (nme1)CreateFromPool<nme1>(-1);
             source.x = x;
@@ -2295,7 +2294,7 @@ public class GridWars : MonoBehaviour
                 score.IncScore(x, y, 25);
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 1, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 1, snd, vol);
             }
             for (int a = 0; a <= 15; a++) {
                 part.Create(x, y, 6, color.r * 255, color.g * 255, color.b * 255, 0, 1);
@@ -2318,7 +2317,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme2_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme2_born_snd, 1, snd, vol);
 
             nme2 source = (nme2)CreateFromPool<nme2>();
             source.x = x;
@@ -2442,7 +2441,7 @@ public class GridWars : MonoBehaviour
 
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 0.98f, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 0.98f, snd, vol);
             }
 
             for (int a = 0; a <= 15; a++) {
@@ -2477,7 +2476,7 @@ public class GridWars : MonoBehaviour
             if (size == 0) {
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme3_born_snd, 1, snd, vol);
+                PlaySound(SoundFx.nme3_born_snd, 1, snd, vol);
             }
 
             nme3 source = (nme3)CreateFromPool<nme3>(2);
@@ -2615,7 +2614,7 @@ public class GridWars : MonoBehaviour
                 }
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, f, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, f, snd, vol);
 
                 if (sz == 0 && bombtime <= 0) {
                     for (int j = 0; j <= 2; j++) {
@@ -2653,7 +2652,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme4_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme4_born_snd, 1, snd, vol);
 
             nme4 source = (nme4)CreateFromPool<nme4>(5);
             source.x = x;
@@ -2773,7 +2772,7 @@ public class GridWars : MonoBehaviour
 
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 1, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 1, snd, vol);
             }
 
             for (int a = 0; a <= 15; a++) {
@@ -2822,7 +2821,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme5_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme5_born_snd, 1, snd, vol);
 
             nme5 source = (nme5)CreateFromPool<nme5>();
             source.sndchindex = sndindex++;
@@ -2894,9 +2893,9 @@ public class GridWars : MonoBehaviour
             if (x1 * x1 + y1 * y1 < (12 + sz / 2) * (12 + sz / 2) + 12 * 12) {
                 if (KillPlayer()) Remove();
                 if (active && r % 60 == 0) {
-                    for (int i1 = 0; i1 <= 7; i1++)
-                        part.Create(x + Sin(r) * sz * 1.15f + Sin(r + i1 * 45) * 3, y + Cos(r) * sz * 1.15f + Cos(r + i1 * 45) * 3,
-                            7, 255, 0, 0, r + i1 * 45, 1);
+                    for (int i = 0; i <= 7; i++)
+                        part.Create(x + Sin(r) * sz * 1.15f + Sin(r + i * 45) * 3, y + Cos(r) * sz * 1.15f + Cos(r + i * 45) * 3,
+                            7, 255, 0, 0, r + i * 45, 1);
                 }
             }
         }
@@ -2964,12 +2963,12 @@ public class GridWars : MonoBehaviour
 
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme5_killed_snd, 1, snd, vol);
+                PlaySound(SoundFx.nme5_killed_snd, 1, snd, vol);
             } else {
                 float speed = 1.1f + (64 - sz) / 64;
                 float snd2 = (x - px) / PLAYFIELDW;
                 float vol2 = (1 - Abs(snd2) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme5_shrink_snd, speed, snd2, vol2);
+                PlaySound(SoundFx.nme5_shrink_snd, speed, snd2, vol2);
             }
         }
 
@@ -3007,11 +3006,11 @@ public class GridWars : MonoBehaviour
 
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme5_explode_snd, 1, snd, vol);
+                PlaySound(SoundFx.nme5_explode_snd, 1, snd, vol);
             } else {
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme5_grow_snd, 1, snd, vol);
+                PlaySound(SoundFx.nme5_grow_snd, 1, snd, vol);
             }
         }
     }
@@ -3066,7 +3065,7 @@ public class GridWars : MonoBehaviour
             if (length == 24) {
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.nme6_born_snd, 1, snd, vol);
+                PlaySound(SoundFx.nme6_born_snd, 1, snd, vol);
 
                 source.ishead = true;
                 source.head = null;
@@ -3214,7 +3213,7 @@ public class GridWars : MonoBehaviour
 
                     float snd = (x - px) / PLAYFIELDW;
                     float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                    PlaySound2(SoundFx.quarkhitsound, 1, snd, vol);
+                    PlaySound(SoundFx.quarkhitsound, 1, snd, vol);
                 }
 
                 for (i = 0; i <= 31; i++) {
@@ -3277,7 +3276,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme7_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme7_born_snd, 1, snd, vol);
 
             nme7 source = (nme7)CreateFromPool<nme7>();
             source.x = x;
@@ -3447,7 +3446,7 @@ public class GridWars : MonoBehaviour
                 score.IncScore(x, y, 100);
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 1.1f, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 1.1f, snd, vol);
             }
             for (int a = 0; a <= 15; a++) {
                 part.Create(x, y, 6, color.r * 255, color.g * 255, color.b * 255, 0, 1);
@@ -3478,7 +3477,7 @@ public class GridWars : MonoBehaviour
 
             float snd = (x - px) / PLAYFIELDW;
             float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-            PlaySound2(SoundFx.nme8_born_snd, 1, snd, vol);
+            PlaySound(SoundFx.nme8_born_snd, 1, snd, vol);
 
             nme8 source = (nme8)CreateFromPool<nme8>(6);
             source.x = x;
@@ -3611,7 +3610,7 @@ public class GridWars : MonoBehaviour
 
                 float snd = (x - px) / PLAYFIELDW;
                 float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
-                PlaySound2(SoundFx.quarkhitsound, 1, snd, vol);
+                PlaySound(SoundFx.quarkhitsound, 1, snd, vol);
             }
 
             for (int a = 0; a <= 8; a++) {
@@ -3721,7 +3720,7 @@ public class GridWars : MonoBehaviour
                             die = true;
                             ge.Create(x, y, 10, 20, 20, 20);
 
-                            for (int i4 = 0; i4 <= 7; i4++) {
+                            for (int i = 0; i <= 7; i++) {
                                 part.Create(x, y, 0, color.r * 255, color.g * 255, color.b * 255, 0, 1);
                             }
                         }
@@ -3730,7 +3729,7 @@ public class GridWars : MonoBehaviour
                     if (life > 400) {
                         die = true;
                         nme8.Create(x, y, 30, 0);
-                        for (int i5 = 0; i5 <= 7; i5++) {
+                        for (int i = 0; i <= 7; i++) {
                             part.Create(x, y, 0, color.r * 255, color.g * 255, color.b * 255, 0, 1);
                         }
                     }
@@ -3794,8 +3793,8 @@ public class GridWars : MonoBehaviour
         {
             string s = "";
 
-            for (int i3 = 0; i3 <= 7; i3++)
-                part.Create(x, y, 2, color.r * 255, color.g * 255, color.b * 255, i3 * 24 + r, 1);
+            for (int i = 0; i <= 7; i++)
+                part.Create(x, y, 2, color.r * 255, color.g * 255, color.b * 255, i * 24 + r, 1);
 
             switch (kind) {
                 //shot back cannon
@@ -3882,10 +3881,10 @@ public class GridWars : MonoBehaviour
                     break;
             }
 
-            float s2 = (x - px) / PLAYFIELDW;
-            float vol = (1 - Abs(s2) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
+            float snd = (x - px) / PLAYFIELDW;
+            float vol = (1 - Abs(snd) / 10) * (1 - Abs(y - py) / PLAYFIELDH / 10);
 
-            PlaySound2(SoundFx.pu_collect_snd, 1, s2, vol);
+            PlaySound(SoundFx.pu_collect_snd, 1, snd, vol);
 
             nmeT.Create(s, x - mlen, y - 8, true);
         }
@@ -3989,7 +3988,7 @@ public class GridWars : MonoBehaviour
                     if (supershots > 0) c = clr_shot1;
                     else if (bouncyshots > 0) c = clr_shot2;
                     
-                    for (int i2 = 0; i2 <= 3; i2++) {
+                    for (int i = 0; i <= 3; i++) {
                         part.Create(x, y, 0, c.r * 255, c.g * 255, c.b * 255, 0, 1);
                     }
 
@@ -4039,18 +4038,18 @@ public class GridWars : MonoBehaviour
             }
 
             foreach (var s in nme5_list) {
-                float x5 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x5 * x5 + y1 * y1 < (12 + s.sz / 2) * (12 + s.sz / 2)) {
+                if (x1 * x1 + y1 * y1 < (12 + s.sz / 2) * (12 + s.sz / 2)) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme_list) {
-                float x6 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x6 * x6 + y1 * y1 < 260f) {
+                if (x1 * x1 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
@@ -4058,81 +4057,81 @@ public class GridWars : MonoBehaviour
             }
 
             foreach (var s in nme1_list) {
-                float x7 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x7 * x7 + y1 * y1 < 260f) {
+                if (x1 * x1 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme2_list) {
-                float x8 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x8 * x8 + y1 * y1 < 333f) {
+                if (x1 * x1 + y1 * y1 < 333f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme3_list) {
-                float x9 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x9 * x9 + y1 * y1 < 265 - s.sz * 3) {
+                if (x1 * x1 + y1 * y1 < 265 - s.sz * 3) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme4_list) {
-                float x10 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x10 * x10 + y1 * y1 < 148f) {
+                if (x1 * x1 + y1 * y1 < 148f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in le_list) {
-                float x11 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x11 * x11 + y1 * y1 < 148f) {
+                if (x1 * x1 + y1 * y1 < 148f) {
                     s.Kill(true, -dx * 5, -dy * 5);
                     return true;
                 }
             }
 
             foreach (var s in ge_list) {
-                float x12 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x12 * x12 + y1 * y1 < 144f + s.sz) {
+                if (x1 * x1 + y1 * y1 < 144f + s.sz) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme6_list) {
-                float x13 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x13 * x13 + y1 * y1 < 81 + s.sz) {
+                if (x1 * x1 + y1 * y1 < 81 + s.sz) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme7_list) {
-                float x14 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                if (x14 * x14 + y1 * y1 < 260f) {
+                if (x1 * x1 + y1 * y1 < 260f) {
                     s.Kill();
                     return true;
                 }
             }
 
             foreach (var s in nme8_list) {
-                float x15 = x - s.x;
+                x1 = x - s.x;
                 y1 = y - s.y;
-                var d = x15 * x15 + y1 * y1;
+                var d = x1 * x1 + y1 * y1;
                 var c = (s.radius - 2);
                 if (d < c*c + 4) {
                     s.Kill();
@@ -4153,7 +4152,7 @@ public class GridWars : MonoBehaviour
 
             int spiral = 1;
             if (numbombs > 0) {
-                PlaySound2(SoundFx.super_bomb_snd, 1, 1, 1);
+                PlaySound(SoundFx.super_bomb_snd, 1, 1, 1);
                 bombtime = 60;
                 numbombs--;
 
@@ -4233,15 +4232,15 @@ public class GridWars : MonoBehaviour
             float jdx, jdy, jfx, jfy;
             jdx = direction.Horizontal;
             jdy = direction.Vertical;
-            float currentSpeed2 = MAXPLAYERSPEED * 0.8f;
+            float currentSpeedX = MAXPLAYERSPEED * 0.8f;
             if (jdx != 0) {
                 float v = jdx < 0 ? -jdx : +jdx;
-                currentSpeed2 = Mathf.Lerp(1, MAXPLAYERSPEED, v);
+                currentSpeedX = Mathf.Lerp(1, MAXPLAYERSPEED, v);
             }
-            float currentSpeed3 = MAXPLAYERSPEED * 0.8f;
+            float currentSpeedY = MAXPLAYERSPEED * 0.8f;
             if (jdy != 0) {
                 float v = jdy < 0 ? -jdy : +jdy;
-                currentSpeed3 = Mathf.Lerp(1, MAXPLAYERSPEED, v);
+                currentSpeedY = Mathf.Lerp(1, MAXPLAYERSPEED, v);
             }
 
             if (Input.GetKeyDown("space")) {
@@ -4261,8 +4260,8 @@ public class GridWars : MonoBehaviour
             jfy += Input.GetKey(KeyCode.UpArrow) ? 1 : 0;
             jfy += Input.GetKey(KeyCode.DownArrow) ? -1 : 0;
 
-            dx = jdx * currentSpeed2 * speedScale;
-            dy = jdy * currentSpeed3 * speedScale;
+            dx = jdx * currentSpeedX * speedScale;
+            dy = jdy * currentSpeedY * speedScale;
 
             var dir = new Vector3(dx, dy);
             if (jdx == 0 && jdy == 0) {
@@ -4433,7 +4432,7 @@ public class GridWars : MonoBehaviour
                             TFormR(0, 0, -90, ref xdir, ref ydir);
                             shot.Create(px, py, xdir, ydir, shotspeed * 2);
                         }
-                        PlaySound2(SoundFx.shot_born_snd);
+                        PlaySound(SoundFx.shot_born_snd);
                     }
                 } else {
                     shottimer = 4 + numshots / 2;
@@ -4497,7 +4496,7 @@ public class GridWars : MonoBehaviour
                             shot.Create(px, py, xdir, ydir, (shotspeed) * (3));
                         }
 
-                        PlaySound2(SoundFx.shot_born_snd);
+                        PlaySound(SoundFx.shot_born_snd);
                     }
                 }
             }
