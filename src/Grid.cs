@@ -192,26 +192,25 @@ public class Grid {
 				}
 				Vector2 v = new Vector2(ox, oy);
 				Vector2 l = last;
-				Vector2 c = v;
 				// The (-1,-1) start value skips the first point's segment, and segments whose
 				// shifted column passes the last column are left out.
-				if (l.x != -1 && l.y != -1 && l.x < NUMGPOINTSW && c.x < NUMGPOINTSW) {
-					lines.Add(new GridLine(l, c));
+				if (l.x != -1 && l.y != -1 && l.x < NUMGPOINTSW && v.x < NUMGPOINTSW) {
+					lines.Add(new GridLine(l, v));
 				}
 				if (state == 1) {
-					l = c;
+					l = v;
 					l.x -= 2;
 					l.y -= 2;
 					if (l.x >= 0 && l.y >= 0) {
-						lines.Add(new GridLine(l, c));
+						lines.Add(new GridLine(l, v));
 					}
 				}
 				if (state == 3) {
-					l = c;
+					l = v;
 					l.x += 2;
 					l.y -= 2;
 					if (l.x < NUMGPOINTSW && l.y >= 0) {
-						lines.Add(new GridLine(l, c));
+						lines.Add(new GridLine(l, v));
 					}
 				}
 				last = v;

@@ -221,7 +221,7 @@ public void CreateFireWorks(int style)
         }
     for (int jj=0;jj<64;jj++)
     {
-        Particle particle=Create(cx, cy, 0, r, g, b, 0, 1);
+        Create(cx, cy, 0, r, g, b, 0, 1);
     }
     return;
 }

@@ -111,19 +111,19 @@ RectTransform rt=this.transform as RectTransform;
         {
             pulseTime += Time.deltaTime;
             if (pulseTime > pulse)pulseTime = 0;
-           Color ccc = color;
+           Color pulseColor = color;
             if (pulseTime < pulse / 2)
             {
-                float qqq = pulseTime * 0.9f;
-                ccc = Color.Lerp (color,Color.black, qqq / pulse);
+                float fade = pulseTime * 0.9f;
+                pulseColor = Color.Lerp (color,Color.black, fade / pulse);
             }
             else
             {
-                float qqq = pulseTime * 1.2f;
-                if (qqq > pulse)qqq = pulse;
-                ccc = Color.Lerp(Color.black,color, qqq / pulse);
+                float fade = pulseTime * 1.2f;
+                if (fade > pulse)fade = pulse;
+                pulseColor = Color.Lerp(Color.black,color, fade / pulse);
             }
-            image.color = ccc;
+            image.color = pulseColor;
         }
         else image.color = _originalColor;
 

@@ -133,13 +133,11 @@ public class Rasterizer {
 			td.DrawLine((int)v1.x,(int)v1.y,(int) v2.x,(int) v2.y );
 		}
 		if( openGLRendering ) {
-			float lineWidth = w;
-			
 			Vector3 e = v2 - v1;
 			
 			Vector3 p = new Vector3( -e.y, e.x, 0 );
 			p.Normalize();
-			p *= lineWidth;
+			p *= w;
 
 			e.Normalize();
 			e *= lineDisjoint;

@@ -177,7 +177,6 @@ public class TextureDraw {
         var p0 = new Vector2(x0, y0);
         var p1 = new Vector2(x1, y1);
         var c = new Vector2(x2, y2);
-        var d = Vector2.Distance(p0, p1);
         var steps = 12;
         
         Vector2 prev = Vector2.zero;
@@ -196,7 +195,6 @@ public class TextureDraw {
         var p1 = new Vector2(x1, y1);
         var c0 = new Vector2(x2, y2);
         var c1 = new Vector2(x3, y3);
-        var d = Vector2.Distance(p0, p1);
         var steps = 12;
         
         Vector2 prev = Vector2.zero;
