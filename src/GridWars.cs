@@ -2895,7 +2895,7 @@ public class GridWars : MonoBehaviour
                 if (active && r % 60 == 0) {
                     for (int i = 0; i <= 7; i++)
                         part.Create(x + Sin(r) * sz * 1.15f + Sin(r + i * 45) * 3, y + Cos(r) * sz * 1.15f + Cos(r + i * 45) * 3,
-                            7, 255, 0, 0, r + i * 45, 1);
+                            7, rcol, gcol, bcol, r + i * 45, 1);
                 }
             }
         }
