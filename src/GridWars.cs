@@ -1799,7 +1799,7 @@ public class GridWars : MonoBehaviour
                     if (s == this) continue;
                     dist = x - s.x;
                     float dist2 = y - s.y;
-                    float dsqr = (dist * dist + dist2 * dist2);
+                    float dsqr = dist * dist + dist2 * dist2;
 
                     if (dsqr < 32 * 32 && !s.attached) {
                         attached = true;

@@ -370,6 +370,7 @@ public class VectorDraw
       Vector3 first = Vector2.zero;
       foreach (Command cmd in p.commands) {
         relative = Vector2.zero;
+        bool curve = cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.SQUAD;
 
         if (cmd.type == Command.CommandType.CLOSE)
         {
@@ -438,7 +439,7 @@ public class VectorDraw
           cursor = p3;
         }
         else
-        if (cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.SQUAD)
+        if (curve)
         {
           if (!cmd.absolute)
             relative = cursor;
@@ -456,7 +457,7 @@ public class VectorDraw
 
           cursor = p3;
         }
-        previousCurve = cmd.type == Command.CommandType.CURVE || cmd.type == Command.CommandType.SCURVE || cmd.type == Command.CommandType.SQUAD;
+        previousCurve = curve;
       }
     }
   }
